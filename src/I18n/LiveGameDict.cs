@@ -1,0 +1,23 @@
+using System.Runtime.CompilerServices;
+namespace Logiciel_Assistant_LOL.I18n;
+public sealed record LiveGameDict(
+    string Eyebrow,
+    string Title,
+    string You,
+    string Refresh,
+    string RefreshIn,
+    string Loading,
+    string Waiting,
+    string NoGame,
+    string NoGameHint,
+    string BlueTeam,
+    string RedTeam,
+    string BlueTeamYours,
+    string RedTeamYours,
+    string GameInProgress,
+    string PlayerCountOne,
+    string PlayerCountOther,
+    string UnknownSideOne,
+    string UnknownSideOther,
+    GameModesDict Modes,
+    LiveRanksDict Ranks);

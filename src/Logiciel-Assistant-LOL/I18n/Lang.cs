@@ -1,0 +1,9 @@
+namespace Logiciel_Assistant_LOL.I18n
+{
+    /// <summary>Les langues de l'interface.</summary>
+    public enum Lang
+    {
+        Fr,
+        En,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Logiciel_Assistant_LOL.Models
+{
+    public enum TargetVerdict
+    {
+        Focus,
+        Eviter,
+    }
+}

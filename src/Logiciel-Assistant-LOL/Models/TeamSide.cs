@@ -1,0 +1,9 @@
+namespace Logiciel_Assistant_LOL.Models
+{
+    public enum TeamSide
+    {
+        Unknown,
+        Order,
+        Chaos,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Logiciel_Assistant_LOL.Services
+{
+    public enum DamageClass
+    {
+        Ad,
+        Ap,
+        Tank,
+        Mixed,
+        Unknown,
+    }
+}

@@ -1,0 +1,15 @@
+namespace Logiciel_Assistant_LOL.Services
+{
+    public enum MinimapTimerKind
+    {
+        Inhibitor,
+        NexusTurret,
+    }
+
+    public enum StructurePositionSource
+    {
+        Measured,
+        Stored,
+        Constant,
+    }
+}

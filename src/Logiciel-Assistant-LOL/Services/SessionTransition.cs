@@ -1,0 +1,9 @@
+namespace Logiciel_Assistant_LOL.Services
+{
+    public enum SessionTransition
+    {
+        None,
+        Started,
+        Ended,
+    }
+}
