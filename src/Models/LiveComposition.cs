@@ -5,13 +5,6 @@ using Logiciel_Assistant_LOL.I18n;
 
 namespace Logiciel_Assistant_LOL.Models;
 
-public enum TeamSide { Unknown, Order, Chaos }
-
-/// <summary>
-/// Etat du rang d'une fiche joueur.
-/// </summary>
-public enum LiveRankStatus { Pending, Ranked, Unranked, Bot, Unavailable }
-
 public class LiveRank
 {
     public string Tier { get; init; } = string.Empty;

@@ -1,12 +1,5 @@
 namespace Logiciel_Assistant_LOL.Services;
 
-public enum SessionTransition
-{
-    None,
-    Started,
-    Ended
-}
-
 /// <summary>
 /// Logique pure de suivi de session de jeu (sans infrastructure).
 ///

@@ -100,8 +100,8 @@ public static class En
                 Publish: new("Share in the Jungle Workshop", "Your jungle path will be visible to the whole community.", "Your nickname", "Path title", "Description (optional)", "Patch", "Cancel", "↑ Publish", "Publishing…", "Enter your nickname.", "The path title is required.", "Error: {0}"),
                 Errors: new("Sign in to your Wyrm Forge account to publish, or try again if your connection dropped.", "Sign in to your Wyrm Forge account to unpublish, or try again if your connection dropped.", "Deletion refused or had no effect (you may not own this publication)."))),
         Analysis: new(
-            MatchUpList: new("My match ups", "+ New match up", "No match up saved yet. Create one!", "✏ Edit", "⧉ Duplicate", "Duplicate “{0}”?", "Delete “{0}”?", "{0} (copy)", "VS"),
-            MatchUpEditor: new("← Back", "Name:", "Mode:", "🔍 Detect", "Detect the champions from the game in progress", "💾 Save", "ALLIES", "ENEMIES", "VS", "Lvl:", "Top Role Quest (Season 16): cap 20",
+            List: new("My match ups", "+ New match up", "No match up saved yet. Create one!", "✏ Edit", "⧉ Duplicate", "Duplicate “{0}”?", "Delete “{0}”?", "{0} (copy)", "VS"),
+            Editor: new("← Back", "Name:", "Mode:", "🔍 Detect", "Detect the champions from the game in progress", "💾 Save", "ALLIES", "ENEMIES", "VS", "Lvl:", "Top Role Quest (Season 16): cap 20",
                 "Build:", "No build", "+ Create a temporary build", "✎ Temporary build", "Temporary build", "Change champion", "Add an ally", "Add an enemy", "Assign the {0} role", "Remove the {0} role",
                 "Choose an ally", "Choose an enemy", "Search a champion...", "Stat comparison", "Comparison table", "Stat", "vs", "No game detected.", "Detection error: {0}", "Name the match up before saving.", "Match up saved!"),
             Ai: new("AI analysis", "Quick analysis", "Detailed analysis", "Forge Heat — {0}/{1} ember", "Forge Heat — {0}/{1} embers", "⚠ Analysis truncated (length limit reached).", "Run a quick or detailed analysis for this match up.", "⏳ Quick analysis running...", "⏳ Detailed analysis running..."),

@@ -5,11 +5,4 @@ namespace Logiciel_Assistant_LOL.Services
         Inhibitor,
         NexusTurret,
     }
-
-    public enum StructurePositionSource
-    {
-        Measured,
-        Stored,
-        Constant,
-    }
 }
