@@ -226,10 +226,8 @@ namespace Logiciel_Assistant_LOL.Services
             SharpDX.Result lastResult = default;
             for (int attempt = 0; attempt < 3; attempt++)
             {
-                lastResult = _duplication!.TryAcquireNextFrame(
-                    200,
-                    out _,
-                    out frameResource);
+                try { _duplication!.AcquireNextFrame(200, out _, out frameResource); lastResult = SharpDX.Result.Ok; }
+                catch (SharpDX.SharpDXException e) { lastResult = e.ResultCode; }
 
                 if (lastResult.Success)
                     break;

@@ -153,3 +153,27 @@ public static class StructurePositions
         return n % 2 == 1 ? ordonne[n / 2] : (ordonne[n / 2 - 1] + ordonne[n / 2]) / 2;
     }
 }
+
+/// <summary>
+/// Fin d'une mesure : le consensus de chaque structure sur l'ensemble des captures.
+/// </summary>
+public static class StructureMeasurement
+{
+    /// <summary>
+    /// Consensus, structure par structure, des observations des captures ; seules les structures
+    /// qui l'atteignent sont gardées (dictionnaire vide si aucune). Null sans capture ni côté.
+    /// </summary>
+    public static IReadOnlyDictionary<string, (double X, double Y, double Score)>? ConsensusAll(
+        IReadOnlyList<IReadOnlyDictionary<string, StructureObservation?>> captures, double sidePx, double minScore)
+    {
+        if (captures is null || captures.Count == 0 || sidePx <= 0) return null;
+        var retenues = new Dictionary<string, (double X, double Y, double Score)>();
+        foreach (string key in captures.SelectMany(c => c.Keys).Distinct())
+        {
+            var observations = captures.Select(c => c.TryGetValue(key, out var o) ? o : null).ToList();
+            if (StructurePositions.Consensus(observations, minScore, sidePx) is { } position)
+                retenues[key] = position;
+        }
+        return retenues;
+    }
+}
