@@ -19,7 +19,7 @@ public class SpellData
     public string Id { get; set; } = "";
     public string Name { get; set; } = "";
     public List<double> Damage { get; set; } = new();
-    public List<(string Variable, double Ratio)> Ratios { get; set; } = new();
+    public List<(string Stat, double Ratio)> Ratios { get; set; } = new();
     public List<double> Cost { get; set; } = new();
     public List<double> Cooldown { get; set; } = new();
     public int MaxRank { get; set; } = 5;

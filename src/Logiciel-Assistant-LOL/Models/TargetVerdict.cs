@@ -2,7 +2,7 @@ namespace Logiciel_Assistant_LOL.Models
 {
     public enum TargetVerdict
     {
-        Focus,
+        Prioriser,
         Eviter,
     }
 }

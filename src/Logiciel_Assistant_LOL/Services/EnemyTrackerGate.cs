@@ -25,7 +25,7 @@ public sealed class EnemyTrackerGate
     public enum Decision
     {
         /// <summary>Ne pas toucher aux suivis : conserver les existants, n'en créer aucun.</summary>
-        Ignorer,
+        Patienter,
         /// <summary>Retenter au sondage suivant (nonResolus renseigné pour le log).</summary>
         Retenter,
         /// <summary>Instancier les suivis manquants maintenant.</summary>
@@ -35,12 +35,12 @@ public sealed class EnemyTrackerGate
     /// <param name="enemies">Roster candidat.</param>
     /// <param name="nonResolus">Ennemis dont la clé de champion n'est pas
     /// encore résolue, formatés pour le log (vide si tout est résolu ou si la
-    /// décision est Ignorer).</param>
+    /// décision est Patienter).</param>
     public Decision Evaluer(IReadOnlyList<Models.EnemyPlayer> enemies, out IReadOnlyList<string> nonResolus)
     {
         nonResolus = Array.Empty<string>();
         if (Verrouille || enemies == null || enemies.Count == 0)
-            return Decision.Ignorer;
+            return Decision.Patienter;
 
         Tentatives++;
         var pasEncore = enemies.Where(e => !EstResolu(e.ChampionKey)).ToList();
