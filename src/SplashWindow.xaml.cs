@@ -24,7 +24,7 @@ public partial class SplashWindow : Window
         ChannelNotice.Visibility = Visibility.Visible;
     }
 
-    public void Report(string message, double? percent)
+    public void Report(string message, double? percent = null)
     {
         if (!Dispatcher.CheckAccess())
         {

@@ -208,7 +208,8 @@ namespace Logiciel_Assistant_LOL
                 SetPollInterval(inChampSelect ? ChampSelectPollInterval : IdlePollInterval);
 
                 // Entrée en champ select : synchro des builds ; sortie : revérification des pages.
-                if (inChampSelect && !_wasInChampSelect)
+                bool entering = inChampSelect && !_wasInChampSelect;
+                if (entering)
                 {
                     _ = SyncBuildsOnChampSelectAsync();
                 }
@@ -222,9 +223,10 @@ namespace Logiciel_Assistant_LOL
                 {
                     if (FeatureFlagService.IsEnabled("champ_select_advisor_enabled"))
                     {
-                        if (_champSelectAdvisor == null || !_champSelectAdvisor.IsVisible)
+                        // Une seule fenêtre, montrée à l'entrée en champ select : fermée par ✕, elle le reste.
+                        if (_champSelectAdvisor == null || (entering && !_champSelectAdvisor.IsVisible))
                         {
-                            _champSelectAdvisor = new Views.ChampionSelectAdvisor();
+                            _champSelectAdvisor ??= new Views.ChampionSelectAdvisor();
                             _champSelectAdvisor.Show();
                         }
                     }

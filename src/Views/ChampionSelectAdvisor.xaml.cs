@@ -32,6 +32,7 @@ public partial class ChampionSelectAdvisor : Window, ILocalizable
         _pollTimer.Tick += async (_, _) => await PollAsync();
         _pollTimer.Start();
         _ = PollAsync();
+        IsVisibleChanged += (_, _) => { if (IsVisible) _pollTimer.Start(); else _pollTimer.Stop(); };
     }
 
     private void OnLanguageChanged(Lang _) => RelocalizeUi();

@@ -11,7 +11,7 @@ namespace Logiciel_Assistant_LOL.Services
         /// <summary>Le LCU n'a pas pu être joint.</summary>
         LcuUnavailable,
         /// <summary>Une page existante a été mise à jour.</summary>
-        Updated,
+        Replaced,
         /// <summary>Une nouvelle page a été créée.</summary>
         Created,
         /// <summary>Aucune des pages modifiables n'est disponible.</summary>

@@ -57,7 +57,7 @@ public static class FeatureFlagService
         LoadFromCache();
         if (_timer == null)
         {
-            GameWatcher.SessionStarted += _ => _ = RefreshAsync();
+            GameWatcher.SessionStarted += _ => RefreshAsync();
             _timer = new System.Threading.Timer(_ => _ = RefreshAsync(),
                 null, RefreshInterval, RefreshInterval);
         }

@@ -64,7 +64,7 @@ namespace Logiciel_Assistant_LOL.Services
 
         /// <summary>True si le resultat provient d'une tentative d'ecriture menee a son terme.</summary>
         public static bool IsFinal(RunePageOutcome outcome) =>
-            outcome is >= RunePageOutcome.Replaced and <= RunePageOutcome.Failed;
+            outcome is >= RunePageOutcome.Replaced and <= RunePageOutcome.Failed or RunePageOutcome.DesignatedRewritten;
 
         /// <summary>
         /// True si une nouvelle application peut etre tentee apres synchronisation : seules les ecritures reussies
@@ -120,7 +120,7 @@ namespace Logiciel_Assistant_LOL.Services
             }
             catch (Exception ex)
             {
-                App.LogError("RunePageService.ApplyForChampionAsync", ex);
+                LogWriter("RunePageService.ApplyForChampionAsync : " + ex);
                 LastOutcome = RunePageOutcome.Failed;
                 trace.Exception = ex.GetType().Name;
             }
