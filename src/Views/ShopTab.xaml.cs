@@ -15,6 +15,7 @@ public partial class ShopTab : UserControl
     public ShopTab()
     {
         InitializeComponent();
+        ClosedText.Text = Loc.I.T.Light.Shop.Closed;
         _loader = new TabLoader(this, LoadCoreAsync,
             (p, ex) => TabLoaderUi.RenderStandard(p, ex, LoadingText, RetryBtn, MainScroll,
                 Loc.I.T.Light.Shop.Loading),

@@ -103,33 +103,38 @@ public class ForgeService
             req.Content = new StringContent(JsonSerializer.Serialize(new { quest_slug = questSlug }), Encoding.UTF8, "application/json");
             var res = await _http.SendAsync(req);
             var body = await res.Content.ReadAsStringAsync();
-            if (res.IsSuccessStatusCode)
-            {
-                var ok = JsonSerializer.Deserialize<ClaimResponse>(body, _json);
-                if (ok?.Capped == true) return new ClaimOutcome(false, true, 0, E.ClaimCapped, false);
-                return new ClaimOutcome(true, false, ok?.Reward ?? 0, null, false);
-            }
-
-            var serverError = "";
-            try { serverError = JsonSerializer.Deserialize<ErrorResponse>(body, _json)?.Error ?? ""; }
-            catch { /* non-JSON error body */ }
-            var code = (int)res.StatusCode;
-            var riot = serverError.Contains("Riot", StringComparison.OrdinalIgnoreCase) || serverError.Contains("riot", StringComparison.Ordinal);
-            var err = code switch
-            {
-                409 => E.ClaimAlreadyToday,
-                404 => E.ClaimUnknownQuest,
-                429 => E.ClaimTooManyRequests,
-                400 => E.ClaimConditionUnmet,
-                403 => riot ? E.ClaimNeedRiot : E.ClaimQuestsDisabled,
-                _ => E.ClaimFailed
-            };
-            return new ClaimOutcome(false, false, 0, err, code == 403 && riot);
+            return MapClaim(res.IsSuccessStatusCode, (int)res.StatusCode, body);
         }
         catch (Exception)
         {
             return new ClaimOutcome(false, false, 0, E.Network, false);
         }
+    }
+
+    /// <summary>quest-claim response → outcome (daily cap, or the status/error of a refusal).</summary>
+    internal static ClaimOutcome MapClaim(bool success, int code, string body)
+    {
+        if (success)
+        {
+            var ok = JsonSerializer.Deserialize<ClaimResponse>(body, _json);
+            if (ok?.Capped == true) return new ClaimOutcome(false, true, 0, E.ClaimCapped, false);
+            return new ClaimOutcome(true, false, ok?.Reward ?? 0, null, false);
+        }
+
+        var serverError = "";
+        try { serverError = JsonSerializer.Deserialize<ErrorResponse>(body, _json)?.Error ?? ""; }
+        catch { /* non-JSON error body */ }
+        var riot = serverError.Contains("Riot", StringComparison.OrdinalIgnoreCase) || serverError.Contains("riot", StringComparison.Ordinal);
+        var err = code switch
+        {
+            409 => E.ClaimAlreadyToday,
+            404 => E.ClaimUnknownQuest,
+            429 => E.ClaimTooManyRequests,
+            400 => E.ClaimConditionUnmet,
+            403 => riot ? E.ClaimNeedRiot : E.ClaimQuestsDisabled,
+            _ => E.ClaimFailed
+        };
+        return new ClaimOutcome(false, false, 0, err, code == 403 && riot);
     }
 
     /// <summary>app_settings flag read with the signed-in identity. Fails closed by returning false.</summary>
@@ -173,12 +178,14 @@ public class ForgeService
             var res = await _http.SendAsync(req);
             if (!res.IsSuccessStatusCode) return [];
             var list = JsonSerializer.Deserialize<List<Cosmetic>>(await res.Content.ReadAsStringAsync(), _json) ?? [];
-            var now = DateTime.UtcNow;
-            return list.Where(c => (!c.AvailableFrom.HasValue || c.AvailableFrom.Value <= now) && (!c.AvailableUntil.HasValue || c.AvailableUntil.Value >= now))
-                       .OrderByDescending(c => TierRank(c.Rarity)).ThenBy(c => c.PriceScales).ToList();
+            return Catalogue(list, DateTime.UtcNow);
         }
         catch (Exception) { return []; }
     }
+
+    internal static List<Cosmetic> Catalogue(List<Cosmetic> list, DateTime now) =>
+        list.Where(c => (!c.AvailableFrom.HasValue || c.AvailableFrom.Value <= now) && (!c.AvailableUntil.HasValue || c.AvailableUntil.Value >= now))
+            .OrderByDescending(c => TierRank(c.Rarity)).ThenBy(c => c.PriceScales).ToList();
 
     /// <summary>Owned cosmetic ids for the signed-in user (empty when signed out).</summary>
     public async Task<HashSet<long>> GetOwnedCosmeticIdsAsync()
@@ -208,20 +215,25 @@ public class ForgeService
             req.Content = new StringContent(JsonSerializer.Serialize(new { cosmetic_id = cosmeticId }), Encoding.UTF8, "application/json");
             var res = await _http.SendAsync(req);
             if (res.IsSuccessStatusCode) return new PurchaseOutcome(true, null);
-            var err = (int)res.StatusCode switch
-            {
-                402 => E.BuyInsufficient,
-                409 => E.BuyAlreadyOwned,
-                404 => E.BuyUnavailable,
-                403 => E.BuyShopClosed,
-                _ => E.BuyFailed
-            };
-            return new PurchaseOutcome(false, err);
+            return MapPurchaseError((int)res.StatusCode);
         }
         catch (Exception)
         {
             return new PurchaseOutcome(false, E.Network);
         }
+    }
+
+    internal static PurchaseOutcome MapPurchaseError(int code)
+    {
+        var err = code switch
+        {
+            402 => E.BuyInsufficient,
+            409 => E.BuyAlreadyOwned,
+            404 => E.BuyUnavailable,
+            403 => E.BuyShopClosed,
+            _ => E.BuyFailed
+        };
+        return new PurchaseOutcome(false, err);
     }
 
     /// <summary>Owned inventory with equipped state (empty when signed out or on failure).</summary>
@@ -249,15 +261,19 @@ public class ForgeService
             req.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(new { p_cosmetic_id = cosmeticId }), Encoding.UTF8, "application/json");
             var res = await _http.SendAsync(req);
             if (res.IsSuccessStatusCode) return new EquipOutcome(true, false, null);
-            var body = await res.Content.ReadAsStringAsync();
-            var limit = body.Contains("badge_limit_reached", StringComparison.Ordinal);
-            var msg = limit ? Loc.I.T.Light.Equipment.BadgeLimit : E.EquipFailed;
-            return new EquipOutcome(false, limit, msg);
+            return MapEquipError(await res.Content.ReadAsStringAsync());
         }
         catch (Exception)
         {
             return new EquipOutcome(false, false, E.Network);
         }
+    }
+
+    internal static EquipOutcome MapEquipError(string body)
+    {
+        var limit = body.Contains("badge_limit_reached", StringComparison.Ordinal);
+        var msg = limit ? Loc.I.T.Light.Equipment.BadgeLimit : E.EquipFailed;
+        return new EquipOutcome(false, limit, msg);
     }
 
     public class QuestStatus
@@ -336,3 +352,4 @@ public class ForgeService
 
 public record ClaimOutcome(bool Success, bool Capped, int Reward, string? Error, bool NoRiotLink);
 public record PurchaseOutcome(bool Success, string? Error);
+public record EquipOutcome(bool Success, bool LimitReached, string? Error);
