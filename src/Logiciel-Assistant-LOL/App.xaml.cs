@@ -74,6 +74,7 @@ namespace Logiciel_Assistant_LOL
             splash.Report(Loc.I.T.Nav.Splash.LoadingApp);
 
             FeatureFlagService.Load();
+            ConnectBackend();
 
             ChampionService.LoadAsync();
 
@@ -113,6 +114,38 @@ namespace Logiciel_Assistant_LOL
             {
                 splash.Close();
             }
+        }
+
+        /// <summary>Le compte Wyrm Forge (connexion au backend), créé au démarrage.</summary>
+        internal static SupabaseAuthService? Auth { get; private set; }
+
+        /// <summary>
+        /// Crée le service de connexion et les services du backend qui en dépendent, puis relance
+        /// les synchronisations à chaque connexion / déconnexion (et pour une session restaurée).
+        /// </summary>
+        private static void ConnectBackend()
+        {
+            var url = AppConfig.SupabaseUrl;
+            var key = AppConfig.SupabaseAnonKey;
+            var auth = new SupabaseAuthService(url, key);
+            Auth = auth;
+            FeatureFlagService.ConfigureAuth(auth);
+            _ = new WyrmBackendService(url, key, auth);
+            _ = new ForgeService(url, key, auth);
+            ItemBuildService.SyncService = new ItemBuildSyncService(url, key, auth);
+            JunglePathService.SyncService = new JunglePathSyncService(url, key, auth);
+            FeatureFlagService.FlagsChanged += () => JunglePathService.SyncService?.OnFlagsChanged();
+            auth.SessionChanged += OnSessionChanged;
+            if (auth.IsLoggedIn) { OnSessionChanged(); }
+        }
+
+        private static void OnSessionChanged()
+        {
+            _ = ItemBuildService.SyncService?.SyncOnLoginAsync();
+            _ = JunglePathService.SyncService?.SyncOnLoginAsync();
+            ForgeService.Instance?.RaiseSessionChanged();
+            _ = ForgeService.Instance?.RefreshBalanceAsync();
+            _ = FeatureFlagService.RefreshAsync();
         }
 
         private static double SystemDpiScale()

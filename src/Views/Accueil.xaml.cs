@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -23,6 +24,11 @@ namespace Logiciel_Assistant_LOL.Views
         private static readonly NavEntry[] Entries =
         {
             new("todo", t => t.Todo, g => g.Overlay, () => new TodoTab()),
+            new("champions", t => t.Champions, g => g.Navigation, () => new ChampionsTab()),
+            new("patchnotes", t => t.PatchNotes, g => g.Navigation, () => new PatchNotesTab()),
+            new("forge", t => t.Quests, g => g.Forge, () => new QuestsTab()),
+            new("boutique", t => t.Shop, g => g.Forge, () => new ShopTab()),
+            new("equipement", t => t.Equipment, g => g.Forge, () => new EquipmentTab()),
             new("tournaments", t => t.Tournaments, g => g.ComingSoon, null),
         };
 
@@ -41,6 +47,14 @@ namespace Logiciel_Assistant_LOL.Views
             ApplyTexts();
             FeatureFlagService.FlagsChanged += OnFlagsChanged;
             Closed += (_, _) => FeatureFlagService.FlagsChanged -= OnFlagsChanged;
+            if (App.Auth != null) { App.Auth.SessionChanged += OnSessionChanged; }
+            if (ForgeService.Instance != null) { ForgeService.Instance.BalanceChanged += OnBalanceChanged; }
+            Closed += (_, _) =>
+            {
+                if (App.Auth != null) { App.Auth.SessionChanged -= OnSessionChanged; }
+                if (ForgeService.Instance != null) { ForgeService.Instance.BalanceChanged -= OnBalanceChanged; }
+            };
+            _ = RefreshAccountAsync();
             Select(Entries.FirstOrDefault(e => e.Tag == DefaultTag && e.Create != null && LaunchTabs.IsOpen(e.Tag))?.Tag
                 ?? Entries.FirstOrDefault(e => e.Create != null && LaunchTabs.IsOpen(e.Tag))?.Tag);
         }
@@ -80,6 +94,20 @@ namespace Logiciel_Assistant_LOL.Views
             LanguageBox.ToolTip = t.Common.LanguageTooltip;
             TestDbBannerText.Text = t.Common.TestDbBanner;
             TestDbBanner.Visibility = AppConfig.IsTestDatabase ? Visibility.Visible : Visibility.Collapsed;
+            var login = t.Nav.Login;
+            LoginTitle.Text = login.Title;
+            LoginSubtitle.Text = login.Subtitle;
+            GoogleBtn.Content = login.Google;
+            GoogleWaitingText.Text = login.GoogleWaiting;
+            GoogleCancelBtn.Content = login.Cancel;
+            LoginCancelBtn.Content = login.Cancel;
+            OrText.Text = login.Or;
+            EmailLabel.Text = login.EmailLabel;
+            PasswordLabel.Text = login.PasswordLabel;
+            SubmitBtn.Content = login.Submit;
+            SignInBtn.Content = t.Nav.Account.SignIn;
+            SignOutBtn.Content = t.Nav.Account.SignOut;
+            ShowAccount();
             BuildSidebar();
         }
 
@@ -151,6 +179,108 @@ namespace Logiciel_Assistant_LOL.Views
             BuildSidebar();
             if (_currentTag == null) { Select(DefaultTag); }
         });
+
+        // ── Compte ──
+
+        private CancellationTokenSource? _googleCts;
+        private string? _tier;
+
+        private void OnSessionChanged() => Dispatcher.InvokeAsync(() => _ = RefreshAccountAsync());
+
+        private void OnBalanceChanged(int balance) => Dispatcher.InvokeAsync(ShowAccount);
+
+        /// <summary>Palier du compte connecté, puis le rappel de renouvellement (une fois par jour et par phase).</summary>
+        private async System.Threading.Tasks.Task RefreshAccountAsync()
+        {
+            _tier = null;
+            ShowAccount();
+            if (App.Auth?.IsLoggedIn != true || ForgeService.Instance is not { } forge) { return; }
+            var subscription = await forge.GetSubscriptionAsync();
+            _tier = subscription?.Tier;
+            ShowAccount();
+            var phase = RenewalReminder.PhaseToShow(subscription?.EndsOn, DateTime.Today,
+                SettingsService.LastReminderDate, SettingsService.LastReminderPhase);
+            if (phase == null) { return; }
+            SettingsService.LastReminderDate = RenewalReminder.DayKey(DateTime.Today);
+            SettingsService.LastReminderPhase = phase;
+            new RenewalReminderWindow(phase) { Owner = this }.Show();
+        }
+
+        private void ShowAccount()
+        {
+            var user = App.Auth?.IsLoggedIn == true ? App.Auth.CurrentUser : null;
+            AccountCell.Visibility = user != null ? Visibility.Visible : Visibility.Collapsed;
+            SignInBtn.Visibility = user == null && LoginPanel.Visibility != Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
+            if (user == null) { return; }
+            LoginPanel.Visibility = Visibility.Collapsed;
+            UserNameText.Text = string.IsNullOrWhiteSpace(user.DisplayName) ? user.Email ?? Loc.I.T.Nav.Account.DefaultUsername : user.DisplayName;
+            TierText.Text = Loc.I.T.Nav.Tiers.Label(_tier);
+            var balance = ForgeService.Instance?.Balance;
+            BalanceText.Text = balance is int b ? "🐉 " + b.ToString("N0", Loc.I.Culture) : "";
+        }
+
+        private void SignInBtn_Click(object sender, RoutedEventArgs e)
+        {
+            LoginPanel.Visibility = Visibility.Visible;
+            LoginError.Visibility = Visibility.Collapsed;
+            ShowAccount();
+        }
+
+        private void LoginCancelBtn_Click(object sender, RoutedEventArgs e)
+        {
+            _googleCts?.Cancel();
+            LoginPanel.Visibility = Visibility.Collapsed;
+            ShowAccount();
+        }
+
+        private async void SubmitBtn_Click(object sender, RoutedEventArgs e)
+        {
+            var login = Loc.I.T.Nav.Login;
+            if (App.Auth == null) { ShowLoginError(login.ErrAuthUnavailable); return; }
+            if (string.IsNullOrWhiteSpace(EmailBox.Text) || string.IsNullOrEmpty(PasswordBox.Password))
+            {
+                ShowLoginError(login.ErrEmptyFields);
+                return;
+            }
+            SubmitBtn.IsEnabled = false;
+            SubmitBtn.Content = login.Submitting;
+            var error = await App.Auth.SignInWithPasswordAsync(EmailBox.Text.Trim(), PasswordBox.Password);
+            SubmitBtn.IsEnabled = true;
+            SubmitBtn.Content = login.Submit;
+            if (error != null) { ShowLoginError(error); return; }
+            PasswordBox.Clear();
+            LoginPanel.Visibility = Visibility.Collapsed;
+            ShowAccount();
+        }
+
+        private async void GoogleBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (App.Auth == null) { ShowLoginError(Loc.I.T.Nav.Login.ErrAuthUnavailable); return; }
+            _googleCts = new CancellationTokenSource();
+            GoogleBtn.Visibility = Visibility.Collapsed;
+            GoogleWaitingPanel.Visibility = Visibility.Visible;
+            LoginError.Visibility = Visibility.Collapsed;
+            var error = await App.Auth.SignInWithGoogleAsync(_googleCts.Token);
+            GoogleWaitingPanel.Visibility = Visibility.Collapsed;
+            GoogleBtn.Visibility = Visibility.Visible;
+            if (error != null) { ShowLoginError(error); return; }
+            LoginPanel.Visibility = Visibility.Collapsed;
+            ShowAccount();
+        }
+
+        private void GoogleCancelBtn_Click(object sender, RoutedEventArgs e) => _googleCts?.Cancel();
+
+        private async void SignOutBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (App.Auth != null) { await App.Auth.SignOutAsync(); }
+            ShowAccount();
+        }
+
+        private void ShowLoginError(string message)
+        {
+            LoginError.Text = message;
+            LoginError.Visibility = Visibility.Visible;
+        }
 
         // ── Langue ──
 

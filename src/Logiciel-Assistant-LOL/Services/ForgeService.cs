@@ -76,6 +76,33 @@ public class ForgeService
         }
     }
 
+    /// <summary>
+    /// Membership tier and subscription end of the signed-in user, from their profile row
+    /// (profiles, read under RLS). Null when signed out or on failure.
+    /// </summary>
+    public async Task<(string? Tier, DateTime? EndsOn)?> GetSubscriptionAsync()
+    {
+        try
+        {
+            using var req = await AuthRequestAsync(HttpMethod.Get, $"{_supabaseUrl}/rest/v1/profiles?select=tier,subscription_ends_at&limit=1");
+            if (req is null) return null;
+            var res = await _http.SendAsync(req);
+            if (!res.IsSuccessStatusCode) return null;
+            using var doc = JsonDocument.Parse(await res.Content.ReadAsStringAsync());
+            if (doc.RootElement.ValueKind != JsonValueKind.Array || doc.RootElement.GetArrayLength() == 0) return null;
+            var row = doc.RootElement[0];
+            string? tier = row.TryGetProperty("tier", out var t) && t.ValueKind == JsonValueKind.String ? t.GetString() : null;
+            DateTime? endsOn = row.TryGetProperty("subscription_ends_at", out var e) && e.ValueKind == JsonValueKind.String
+                && DateTime.TryParse(e.GetString(), System.Globalization.CultureInfo.InvariantCulture,
+                    System.Globalization.DateTimeStyles.AdjustToUniversal, out var end) ? end.ToLocalTime() : null;
+            return (tier, endsOn);
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
+
     /// <summary>Today's quest board with progress. Null when signed out or on failure.</summary>
     public async Task<QuestStatus?> GetQuestStatusAsync()
     {
