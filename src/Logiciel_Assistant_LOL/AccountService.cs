@@ -21,7 +21,8 @@ namespace Logiciel_Assistant_LOL.Services
 
     public static class AccountService
     {
-        private static readonly string StorePath = Path.Combine(
+        internal static string? StorePathOverride { get; set; }
+        private static string StorePath => StorePathOverride ?? Path.Combine(
             System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
             "Logiciel-Assistant-LOL", "accounts.json");
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Logiciel_Assistant_LOL.Services;
-using Logiciel_Assistant_LOL.Services.RiotService;
+using static Logiciel_Assistant_LOL.Services.RiotService;
 
 namespace Logiciel_Assistant_LOL.Views;
 

@@ -9,7 +9,8 @@ namespace Logiciel_Assistant_LOL.Services;
 /// </summary>
 public static class SearchHistoryService
 {
-    private static readonly string StorePath = Path.Combine(
+    internal static string? StorePathOverride { get; set; }
+    private static string StorePath => StorePathOverride ?? Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "Logiciel-Assistant-LOL",
         "search-history.json");

@@ -175,7 +175,7 @@ namespace Logiciel_Assistant_LOL.Services
             };
 
             if (m.TryGetProperty("gameCreation", out JsonElement gc) && gc.TryGetInt64(out long ms))
-                summary.GameDate = DateTimeOffset.FromUnixTimeMilliseconds(ms).DateTime;
+                summary.GameDate = DateTimeOffset.FromUnixTimeMilliseconds(ms).LocalDateTime;
 
             if (m.TryGetProperty("items", out JsonElement itemsArr) && itemsArr.ValueKind == JsonValueKind.Array)
                 foreach (JsonElement item in itemsArr.EnumerateArray())
@@ -190,7 +190,7 @@ namespace Logiciel_Assistant_LOL.Services
             return summary;
         }
 
-        private static async Task<List<MatchSummary>> PaginateAsync(
+        internal static async Task<List<MatchSummary>> PaginateAsync(
             Func<int, Task<JsonElement?>> fetchPage,
             string version,
             int desiredCount,
@@ -214,7 +214,7 @@ namespace Logiciel_Assistant_LOL.Services
                     pageCount++;
                     MatchSummary summary = ParseSummary(m, version);
 
-                    if (seasonStart.HasValue && summary.GameDate < seasonStart.Value)
+                    if (seasonStart.HasValue && summary.GameDate.ToUniversalTime() < seasonStart.Value)
                         return result; // all subsequent pages are older
 
                     result.Add(summary);
@@ -234,7 +234,7 @@ namespace Logiciel_Assistant_LOL.Services
         }
 
         public static async Task<(string? puuid, List<MatchSummary> matches)> LoadSummariesByRiotIdAsync(
-            string riotIdGameName, int desiredCount, DateTime? seasonStart)
+            string riotIdGameName, int desiredCount = 10, DateTime? seasonStart = null)
         {
             if (WyrmBackendService.Instance == null)
                 return (null, new List<MatchSummary>());
@@ -266,7 +266,7 @@ namespace Logiciel_Assistant_LOL.Services
         }
 
         public static async Task<List<MatchSummary>> LoadSummariesByPuuidAsync(
-            string puuid, int desiredCount, DateTime? seasonStart)
+            string puuid, int desiredCount = 10, DateTime? seasonStart = null)
         {
             if (WyrmBackendService.Instance == null)
                 return new List<MatchSummary>();
@@ -442,7 +442,7 @@ namespace Logiciel_Assistant_LOL.Services
                     GameMode     = queueId?.ToString() ?? "",
                     QueueId      = queueId,
                     GameDuration = duration,
-                    GameDate     = creation > 0 ? DateTimeOffset.FromUnixTimeMilliseconds(creation).DateTime : DateTime.Now,
+                    GameDate     = creation > 0 ? DateTimeOffset.FromUnixTimeMilliseconds(creation).LocalDateTime : DateTime.Now,
                 };
 
                 if (!root.TryGetProperty("participants", out JsonElement participantsArr))

@@ -35,6 +35,10 @@ namespace Logiciel_Assistant_LOL.Views
 
             PopulateAccountBox(AccountService.GetLastUsed()?.Puuid);
 
+            var rotation = new ViewModels.Accueil.RotationViewModel();
+            RotationStrip.DataContext = rotation;
+            rotation.LoadRotation();
+
             // Re-fetch cosmetics whenever the Forge session changes (login). Marshalled
             // onto the UI thread, since the handler builds WPF controls.
             if (Services.ForgeService.Instance != null)
