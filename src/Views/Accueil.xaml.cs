@@ -24,11 +24,13 @@ namespace Logiciel_Assistant_LOL.Views
         private static readonly NavEntry[] Entries =
         {
             new("todo", t => t.Todo, g => g.Overlay, () => new TodoTab()),
+            new("home", t => t.Home, g => g.Navigation, () => new HomeTab()),
             new("champions", t => t.Champions, g => g.Navigation, () => new ChampionsTab()),
             new("patchnotes", t => t.PatchNotes, g => g.Navigation, () => new PatchNotesTab()),
             new("forge", t => t.Quests, g => g.Forge, () => new QuestsTab()),
             new("boutique", t => t.Shop, g => g.Forge, () => new ShopTab()),
             new("equipement", t => t.Equipment, g => g.Forge, () => new EquipmentTab()),
+            new("postgame", t => t.PostGame, g => g.AiAnalysis, () => new PostGameTab()),
             new("tournaments", t => t.Tournaments, g => g.ComingSoon, null),
         };
 
