@@ -59,9 +59,10 @@ namespace Logiciel_Assistant_LOL.Views
                 && await sync.UpsertAsync(_build))
                 linkedId = _build.Id;
 
+            await RuneDataService.LoadAsync();
             var res = await WorkshopService.PublishAsync(
                 titre, desc, creator, _build.Champion, role,
-                patch, _build.Blocks, new RuneConfig(), linkedId);
+                patch, _build.Blocks, RuneDataService.ToConfig(_build.Runes), linkedId);
             if (res.success)
             {
                 DialogResult = true;

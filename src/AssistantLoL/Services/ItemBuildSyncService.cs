@@ -300,6 +300,7 @@ public class ItemBuildSyncService
             }).ToList()
         }).ToList(),
         TotalGold = b.Blocks.Sum(bl => bl.Items.Sum(i => i.Gold * i.Count)),
+        CreatedAt = b.CreatedAt,
         Priority  = b.Priority,
         Runes     = b.Runes
     };
