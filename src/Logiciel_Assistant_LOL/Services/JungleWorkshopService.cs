@@ -149,7 +149,7 @@ public static class JungleWorkshopService
             && p.Champion == path.Champion);
 
     // ── Publier ──────────────────────────────────────────────────
-    public static async Task<(bool ok, string error)> PublishAsync(
+    public static async Task<(bool success, string error)> PublishAsync(
         string titre, string description, string creatorName,
         string champion, string side, string patch,
         List<PathElement> elements, List<PathStroke> strokes)

@@ -16,7 +16,10 @@ namespace Logiciel_Assistant_LOL.Views
 {
     public partial class JunglePathTab : UserControl, IVolatileEdit
     {
-        public bool HasUnsavedWork => _currentPath.Strokes.Count > 0 || _currentPath.Elements.Count > 0;
+        public bool HasUnsavedWork => EditorState() != _savedState;
+        // Contenu du chemin à la dernière sauvegarde ou au dernier chargement.
+        private string _savedState = "";
+        private string EditorState() => System.Text.Json.JsonSerializer.Serialize(new { _currentPath.Name, _currentPath.Champion, _currentPath.Side, _currentPath.Elements, _currentPath.Strokes });
         private JunglePath _currentPath = new();
         private bool _isDrawing;
         private Polyline? _currentStroke;
@@ -44,6 +47,7 @@ namespace Logiciel_Assistant_LOL.Views
             BuildCampsPanel();
             RedrawAll();
             LoadChampionList();
+            _savedState = EditorState();
 
             Loaded += (s, e) => { UpdateMapSize(); BuildCampsPanel(); RedrawAll(); };
             MapCanvas.SizeChanged += (s, e) => { UpdateMapSize(); RedrawAll(); };
@@ -532,6 +536,7 @@ namespace Logiciel_Assistant_LOL.Views
                 return;
             }
             JunglePathService.Update(_currentPath);
+            _savedState = EditorState();
             RefreshPathList();
             MessageBox.Show(Loc.I.T.Strategy.Jungle.Saved);
         }
@@ -541,6 +546,7 @@ namespace Logiciel_Assistant_LOL.Views
             _currentPath = new JunglePath { Side = "Blue" };
             _campOrderCounter = 1; _undoStack.Clear();
             PathNameBox.Text = ""; ChampionBox.Text = ""; SideBox.SelectedIndex = 0;
+            _savedState = EditorState();
             RedrawAll();
         }
 
@@ -588,6 +594,7 @@ namespace Logiciel_Assistant_LOL.Views
             SideBox.SelectedIndex = path.Side == "Red" ? 1 : 0;
             _campOrderCounter = path.Elements.Where(e => e.Order >= 0).Count() + 1;
             _undoStack.Clear();
+            _savedState = EditorState();
             BuildCampsPanel();
             RedrawAll();
         }
