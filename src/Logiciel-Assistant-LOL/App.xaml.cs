@@ -77,6 +77,7 @@ namespace Logiciel_Assistant_LOL
             ConnectBackend();
 
             ChampionService.LoadAsync();
+            _ = DDragonItemService.LoadItemsAsync();
 
             // Builds précalculés.
             ItemBuildService.EnsureLoaded();
@@ -130,6 +131,8 @@ namespace Logiciel_Assistant_LOL
             var auth = new SupabaseAuthService(url, key);
             Auth = auth;
             FeatureFlagService.ConfigureAuth(auth);
+            JungleWorkshopService.ConfigureAuth(auth);
+            WorkshopService.ConfigureAuth(auth);
             _ = new WyrmBackendService(url, key, auth);
             _ = new ForgeService(url, key, auth);
             ItemBuildService.SyncService = new ItemBuildSyncService(url, key, auth);

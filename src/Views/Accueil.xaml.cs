@@ -30,6 +30,10 @@ namespace Logiciel_Assistant_LOL.Views
             new("forge", t => t.Quests, g => g.Forge, () => new QuestsTab()),
             new("boutique", t => t.Shop, g => g.Forge, () => new ShopTab()),
             new("equipement", t => t.Equipment, g => g.Forge, () => new EquipmentTab()),
+            new("junglepath", t => t.JunglePath, g => g.Customisation, () => new JunglePathTab()),
+            new("builds", t => t.ItemBuilds, g => g.Customisation, () => new BuildTab()),
+            new("workshop", t => t.WorkshopBuilds, g => g.Workshop, () => new WorkshopTab()),
+            new("workshopjungle", t => t.WorkshopJungle, g => g.Workshop, () => new JungleWorkshopTab()),
             new("postgame", t => t.PostGame, g => g.AiAnalysis, () => new PostGameTab()),
             new("tournaments", t => t.Tournaments, g => g.ComingSoon, null),
         };
@@ -65,6 +69,7 @@ namespace Logiciel_Assistant_LOL.Views
         public void ShowRunePageRewriteSetting()
         {
             Select("builds");
+            (MainContent.Content as BuildTab)?.ShowRunePageSetting();
         }
 
         private void Select(string? tag)
