@@ -939,6 +939,7 @@ namespace Logiciel_Assistant_LOL.Views
         {
             try
             {
+                await LiveGameService.RefreshCache(); // la partie en cours, pas celle d'une lecture précédente
                 var enemies = await LiveGameService.GetEnemyPlayers();
                 var localChamp = LiveGameService.GetLocalPlayerChampion();
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Logiciel_Assistant_LOL.I18n;
 using Logiciel_Assistant_LOL.Models;
 using Logiciel_Assistant_LOL.Services;
-using Logiciel_Assistant_LOL.Services.Sim;
 
 namespace Logiciel_Assistant_LOL.Views;
 

@@ -88,7 +88,7 @@ public static class ClaudeService
     };
 
     /// <summary>Reads the quota block (used/limit/remaining) of a backend body: both success and quota error carry it.</summary>
-    private static MatchUpAnalysisResult ReadQuota(JsonElement? body)
+    internal static MatchUpAnalysisResult ReadQuota(JsonElement? body)
     {
         MatchUpAnalysisResult result = new();
         if (body is null)
