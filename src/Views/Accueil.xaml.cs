@@ -34,6 +34,7 @@ namespace Logiciel_Assistant_LOL.Views
             new("builds", t => t.ItemBuilds, g => g.Customisation, () => new BuildTab()),
             new("workshop", t => t.WorkshopBuilds, g => g.Workshop, () => new WorkshopTab()),
             new("workshopjungle", t => t.WorkshopJungle, g => g.Workshop, () => new JungleWorkshopTab()),
+            new("matchup", t => t.MatchUp, g => g.AiAnalysis, () => new MatchUpTab()),
             new("postgame", t => t.PostGame, g => g.AiAnalysis, () => new PostGameTab()),
             new("tournaments", t => t.Tournaments, g => g.ComingSoon, null),
         };
