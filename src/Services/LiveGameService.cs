@@ -135,6 +135,8 @@ public static class LiveGameService
     public static JsonDocument? GetCachedEventData() => _cache?.Events;
     public static JsonDocument? GetCachedPlayerList() => _cache?.Players;
     public static double GetGameTime() => _cache?.GameTime ?? 0;
+    /// <summary>Mode de la partie (<c>gameData.gameMode</c> : "CLASSIC", "ARAM"…) ; "" sans partie.</summary>
+    public static string GetGameMode() => _cache is { } c && c.Root.TryGetProperty("gameData", out var g) ? Str(g, "gameMode") : "";
 
     public static ActivePlayerData? GetActivePlayerData()
     {
@@ -448,7 +450,7 @@ public static class LiveGameService
             : champion.Replace("& Willump", "").Replace("'", "").Replace(".", "").Replace(" ", "");
 
     /// <summary>Clé Data Dragon du champion d'un joueur : suffixe de <c>rawChampionName</c>.</summary>
-    private static string PlayerChampionKey(JsonElement player)
+    internal static string PlayerChampionKey(JsonElement player)
     {
         const string prefix = "game_character_displayname_";
         string raw = Str(player, "rawChampionName");
