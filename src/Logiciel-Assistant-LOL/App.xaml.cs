@@ -135,6 +135,7 @@ namespace Logiciel_Assistant_LOL
             WorkshopService.ConfigureAuth(auth);
             _ = new WyrmBackendService(url, key, auth);
             _ = new ForgeService(url, key, auth);
+            _ = new ScenarioService(url, key, auth);
             ItemBuildService.SyncService = new ItemBuildSyncService(url, key, auth);
             JunglePathService.SyncService = new JunglePathSyncService(url, key, auth);
             FeatureFlagService.FlagsChanged += () => JunglePathService.SyncService?.OnFlagsChanged();
