@@ -363,7 +363,7 @@ public partial class ChampionsTab : UserControl
         return grid;
     }
 
-    private static void LoadImageAsync(Image imgControl, UIElement fallback, string url)
+    internal static void LoadImageAsync(Image imgControl, UIElement fallback, string url)
     {
         try
         {
