@@ -33,6 +33,7 @@ namespace Logiciel_Assistant_LOL
         private int _exportedChampionId;
         private int _runesChampionId;
         private RuneNoticeWindow? _runeNotice;
+        private Views.Overlay? _overlay;
 
         // État du bandeau runes : le résultat qu'il montre, et l'horodatage
         // du résultat écarté par l'utilisateur.
@@ -90,6 +91,15 @@ namespace Logiciel_Assistant_LOL
             // Nettoyage des jeux d'objets exportés, au démarrage et à chaque fin de partie.
             ItemSetExportService.CleanUp();
             GameWatcher.SessionEnded += () => ItemSetExportService.CleanUp();
+
+            // Overlay en jeu : ouvert à chaque début de session de partie (drapeau overlay_enabled), fermé à sa fin.
+            GameWatcher.SessionStarted += _ =>
+            {
+                if (_overlay != null || !FeatureFlagService.IsEnabled("overlay_enabled")) { return; }
+                try { _overlay = new Views.Overlay(); _overlay.Show(); }
+                catch (Exception ex) { _overlay = null; LogError("App.Overlay", ex); }
+            };
+            GameWatcher.SessionEnded += () => { _overlay?.Close(); _overlay = null; };
 
             OverlaySessionService.RunePageNoticeShown += OnOverlayRunePageNoticeShown;
 

@@ -22,4 +22,5 @@ public class OverlayConfig
     public bool ShowInhibTimers { get; set; } = true;
     public bool ShowNexusTurretTimers { get; set; } = true;
     public bool ShowComebackPanel { get; set; } = true;
+    public OverlayConfig Clone() => (OverlayConfig)MemberwiseClone();
 }

@@ -265,7 +265,7 @@ namespace Logiciel_Assistant_LOL.Views
         /// <summary>
         /// Géométrie minimap retenue pour le match en cours, ou null.
         /// </summary>
-        private MinimapGeometry? _minimapGeometry;
+        private MinimapGeometry _minimapGeometry;
         private Rect _minimapResolvedArea;
 
         private string? _minimapContextKey;
@@ -279,7 +279,7 @@ namespace Logiciel_Assistant_LOL.Views
         private string? _calibKey;
 
         private const int MaxCalibrationAttempts = 10;
-        private MinimapCandidate? _calibCandidate;
+        private MinimapCandidate _calibCandidate;
         private Rect _calibArea;
         private bool _calibDone;
         private bool _calibRunning;
@@ -361,6 +361,7 @@ namespace Logiciel_Assistant_LOL.Views
 
             OverlayConfigService.Load();
             StatsConfigService.Load();
+            TodoService.Load();
             JunglePathService.EnsureLoaded();
             ItemBuildService.EnsureLoaded();
             ResolveMinimapGeometry();

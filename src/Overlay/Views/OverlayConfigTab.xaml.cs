@@ -208,7 +208,7 @@ public partial class OverlayConfigTab : UserControl
                 ? Visibility.Collapsed : Visibility.Visible;
 
             var effective = overlayAllowed && allowed;
-            if (!effective) box.IsEnabled = false;
+            box.IsEnabled = effective && (box != ShowTodoPanel || TodoService.ActiveList != null);
             SetRemoteHint(box, effective || box.Visibility != Visibility.Visible);
         }
 

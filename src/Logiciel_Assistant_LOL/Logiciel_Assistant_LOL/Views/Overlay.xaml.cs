@@ -533,7 +533,7 @@ namespace Logiciel_Assistant_LOL.Views
                     int seconds = (int)nextElder % 60;
                     DrakeTimer.Text = $"{minutes}:{seconds:D2}";
                     DrakeTimer.Foreground = new SolidColorBrush(Color.FromRgb(255, 221, 0));
-                    DrakeIcon.Source = new BitmapImage(new Uri("/Images/Monster/_elderdrake.png", UriKind.Relative));
+                    DrakeIcon.Source = LoadImageSource("/Images/Monster/_elderdrake.png");
                 }
                 else
                 {

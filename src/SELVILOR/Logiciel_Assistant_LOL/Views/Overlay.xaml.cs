@@ -99,7 +99,7 @@ public partial class Overlay : Window, ILocalizable
         }
         _adjustingTimersOnly = true;
         _layerOffsetDraft = SettingsService.GetMinimapLayerOffset(_minimapContextKey)?.Copy() ?? new MinimapLayerOffset();
-        ShowTimerBanner(readOnly: true);
+        ShowTimerBanner(timersOnly: true);
     }
     #endregion
 
@@ -312,7 +312,7 @@ public partial class Overlay : Window, ILocalizable
             _configReadFailLogged = true;
             return;
         }
-        if (change == GameConfigChange.Aucun)
+        if (change == GameConfigChange.Inchange)
         {
             return;
         }
