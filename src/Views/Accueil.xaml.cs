@@ -23,6 +23,7 @@ namespace Logiciel_Assistant_LOL.Views
 
         private static readonly NavEntry[] Entries =
         {
+            new("overlay", t => t.Overlay, g => g.Overlay, () => new OverlayConfigTab()),
             new("todo", t => t.Todo, g => g.Overlay, () => new TodoTab()),
             new("home", t => t.Home, g => g.Navigation, () => new HomeTab()),
             new("livegame", t => t.LiveGame, g => g.Navigation, () => new LiveGameTab()),
