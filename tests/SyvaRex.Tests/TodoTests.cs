@@ -1,0 +1,49 @@
+using Logiciel_Assistant_LOL.Models;
+using Logiciel_Assistant_LOL.Services;
+using Xunit;
+
+namespace SyvaRex.Tests;
+
+public class TodoTests
+{
+    [Fact]
+    public void OneListIsActiveAndTicksAreSavedAndReadBack()
+    {
+        // TodoService keeps its file under the user's AppData folder, fixed when the class is first used:
+        // point that folder at a temporary one for this process (the only test that touches TodoService).
+        var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        var dir = Directory.CreateTempSubdirectory("todo").FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+        try
+        {
+            TodoService.Load();
+            var laning = new TodoList { Title = "Laning", Items = { new TodoItem { Text = "Ward at 2:45" } } };
+            var macro = new TodoList { Title = "Macro", Items = { new TodoItem { Text = "Group mid" } } };
+            TodoService.Add(laning);
+            TodoService.Add(macro);
+            Assert.StartsWith(dir, Directory.GetFiles(dir, "todolists.json", SearchOption.AllDirectories).Single());
+
+            TodoService.SetActive(laning.Id);
+            TodoService.SetActive(macro.Id);
+            Assert.Same(macro, TodoService.ActiveList);
+            Assert.False(laning.IsActive);
+
+            macro.Items[0].IsChecked = true;
+            TodoService.Save();
+            TodoService.Load();
+            Assert.Equal("Macro", TodoService.ActiveList!.Title);
+            Assert.True(TodoService.ActiveList.Items[0].IsChecked);
+
+            TodoService.ResetChecks();
+            TodoService.Remove(TodoService.ActiveList.Id);
+            TodoService.Load();
+            Assert.Null(TodoService.ActiveList);
+            Assert.Equal("Laning", Assert.Single(TodoService.Lists).Title);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+            Directory.Delete(dir, true);
+        }
+    }
+}
