@@ -31,6 +31,7 @@ namespace Logiciel_Assistant_LOL.Views
         private readonly bool _showLogsOnUnavailable;
         private readonly bool _retryable;
         private CancellationTokenSource? _cts;
+        private TabLoadPhase? _lastPhase;
 
         public TabLoader(FrameworkElement owner, Func<CancellationToken, Task> load,
             Action<TabLoadPhase, Exception?> render, bool clearBeforeLoad = false, TimeSpan? timeout = null,
@@ -59,7 +60,8 @@ namespace Logiciel_Assistant_LOL.Views
             var cts = new CancellationTokenSource();
             _cts = cts;
             bool showLoading = !(_refreshBehindContent && IsLoaded);
-            if (showLoading && _clearBeforeLoad) { _render(TabLoadPhase.Loading, null); }
+            // Après une erreur, « chargement » remplace tout de suite le message et le bouton Réessayer.
+            if (showLoading && (_clearBeforeLoad || _lastPhase == TabLoadPhase.Error)) { Render(TabLoadPhase.Loading, null); }
             else if (showLoading) { _ = ShowLoadingLaterAsync(cts); }
             try
             {
@@ -74,14 +76,14 @@ namespace Logiciel_Assistant_LOL.Views
                 }
                 if (cts.IsCancellationRequested) { return; }
                 IsLoaded = true;
-                _render(TabLoadPhase.Loaded, null);
+                Render(TabLoadPhase.Loaded, null);
             }
             catch (Exception ex)
             {
                 if (cts.IsCancellationRequested && ex is not TimeoutException) { return; }
                 var log = App.LogError("TabLoader", ex);
                 if (_showLogsOnUnavailable && log != null) { ex.Data["log"] = log; }
-                _render(TabLoadPhase.Error, ex);
+                Render(TabLoadPhase.Error, ex);
             }
             finally
             {
@@ -105,7 +107,13 @@ namespace Logiciel_Assistant_LOL.Views
         {
             try { await Task.Delay(LoadingDelay, cts.Token); }
             catch (OperationCanceledException) { return; }
-            if (_cts == cts) { _render(TabLoadPhase.Loading, null); }
+            if (_cts == cts) { Render(TabLoadPhase.Loading, null); }
+        }
+
+        private void Render(TabLoadPhase phase, Exception? ex)
+        {
+            _lastPhase = phase;
+            _render(phase, ex);
         }
     }
 
