@@ -258,6 +258,7 @@ namespace Logiciel_Assistant_LOL
                 bool entering = inChampSelect && !_wasInChampSelect;
                 if (entering)
                 {
+                    _runeNoticeDismissedAt = null;
                     _ = SyncBuildsOnChampSelectAsync();
                 }
                 if (!inChampSelect && _wasInChampSelect)
@@ -271,9 +272,13 @@ namespace Logiciel_Assistant_LOL
                     if (FeatureFlagService.IsEnabled("champ_select_advisor_enabled"))
                     {
                         // Une seule fenêtre, montrée à l'entrée en champ select : fermée par ✕, elle le reste.
-                        if (_champSelectAdvisor == null || (entering && !_champSelectAdvisor.IsVisible))
+                        if (entering && (_champSelectAdvisor == null || !_champSelectAdvisor.IsVisible))
                         {
-                            _champSelectAdvisor ??= new Views.ChampionSelectAdvisor();
+                            if (_champSelectAdvisor == null)
+                            {
+                                _champSelectAdvisor = new Views.ChampionSelectAdvisor();
+                                _champSelectAdvisor.Closed += (_, _) => _champSelectAdvisor = null;
+                            }
                             _champSelectAdvisor.Show();
                         }
                     }

@@ -134,8 +134,14 @@ public class SupabaseAuthService
             using var wait = CancellationTokenSource.CreateLinkedTokenSource(ct);
             wait.CancelAfter(GoogleTimeout);
             HttpListenerContext ctx;
-            try { ctx = await listener.GetContextAsync().WaitAsync(wait.Token); }
-            catch (OperationCanceledException) { return ct.IsCancellationRequested ? t.ErrGoogleCancelled : t.ErrGoogleTimeout; }
+            var pending = listener.GetContextAsync();
+            try { ctx = await pending.WaitAsync(wait.Token); }
+            catch (OperationCanceledException)
+            {
+                // Le listener fermé fait échouer l'attente abandonnée : l'erreur est lue ici, pas signalée plus tard.
+                _ = pending.ContinueWith(p => p.Exception, TaskContinuationOptions.OnlyOnFaulted);
+                return ct.IsCancellationRequested ? t.ErrGoogleCancelled : t.ErrGoogleTimeout;
+            }
 
             var code = ctx.Request.QueryString["code"];
             var page = Encoding.UTF8.GetBytes("<html><body>Wyrm Forge : tu peux fermer cet onglet.</body></html>");

@@ -196,7 +196,13 @@ namespace Logiciel_Assistant_LOL.Views
         private CancellationTokenSource? _googleCts;
         private string? _tier;
 
-        private void OnSessionChanged() => Dispatcher.InvokeAsync(() => _ = RefreshAccountAsync());
+        // Les onglets de la Forge montrent le compte : ils sont recréés à la connexion / déconnexion.
+        private void OnSessionChanged() => Dispatcher.InvokeAsync(() =>
+        {
+            foreach (var tag in LaunchTabs.ForgeTabs) { _tabs.Remove(tag); }
+            if (_currentTag != null && LaunchTabs.ForgeTabs.Contains(_currentTag)) { Select(_currentTag); }
+            _ = RefreshAccountAsync();
+        });
 
         private void OnBalanceChanged(int balance) => Dispatcher.InvokeAsync(ShowAccount);
 
@@ -300,7 +306,7 @@ namespace Logiciel_Assistant_LOL.Views
             if (!_languageReady || LanguageBox.SelectedItem is not ComboBoxItem { Tag: string code }) { return; }
             var lang = Loc.Parse(code);
             if (lang == Loc.I.Current) { return; }
-            if (MainContent.Content is IVolatileEdit { HasUnsavedWork: true })
+            if (_tabs.Values.Any(v => v is IVolatileEdit { HasUnsavedWork: true }))
             {
                 var sw = Loc.I.T.Common.LanguageSwitch;
                 if (MessageBox.Show(this, sw.UnsavedBody, sw.UnsavedTitle, MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes)

@@ -367,7 +367,7 @@ public partial class BuildEditorView : UserControl, IVolatileEdit
         else target.Items.Add(p.From != null ? p.Item : new BuildItem
         {
             Id = p.Item.Id, Name = p.Item.Name, IconUrl = p.Item.IconUrl, Gold = p.Item.Gold,
-            Tags = p.Item.Tags.ToList()
+            Tags = p.Item.Tags.ToList(), Stats = new Dictionary<string, double>(p.Item.Stats)
         });
         MarkDirty();
         RenderBlocks();

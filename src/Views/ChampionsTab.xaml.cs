@@ -50,6 +50,7 @@ public partial class ChampionsTab : UserControl
             LoadingText.Text = Loc.I.T.Light.Champions.LoadError;
             LoadingText.Visibility = Visibility.Visible;
             RootPanel.Visibility = Visibility.Collapsed;
+            RetryBtn.Visibility = Visibility.Visible;
             return;
         }
 

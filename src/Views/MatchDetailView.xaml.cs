@@ -76,7 +76,7 @@ public partial class MatchDetailView : UserControl, ILocalizable
             stack.Children.Add(new TextBlock { Text = label, Foreground = Res("TextMutedBrush"), FontSize = 10 });
             chips.Children.Add(new Border
             {
-                Background = Res("PanelBrush"), BorderBrush = Res("BlockBorder"), BorderThickness = new Thickness(1),
+                Background = Res("PanelBrush"), BorderBrush = Res("BorderColor"), BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(6), Padding = new Thickness(10, 6, 10, 6),
                 Margin = new Thickness(0, 0, 6, 6), ToolTip = tip, Child = stack,
             });

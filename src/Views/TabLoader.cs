@@ -32,6 +32,7 @@ namespace Logiciel_Assistant_LOL.Views
         private readonly bool _retryable;
         private CancellationTokenSource? _cts;
         private TabLoadPhase? _lastPhase;
+        private Task? _running;
 
         public TabLoader(FrameworkElement owner, Func<CancellationToken, Task> load,
             Action<TabLoadPhase, Exception?> render, bool clearBeforeLoad = false, TimeSpan? timeout = null,
@@ -94,6 +95,7 @@ namespace Logiciel_Assistant_LOL.Views
         private async Task RunWithTimeoutAsync(Func<CancellationToken, Task> work, CancellationTokenSource cts)
         {
             var body = work(cts.Token);
+            _running = body;
             if (await Task.WhenAny(body, Task.Delay(_timeout, cts.Token)) != body)
             {
                 if (cts.IsCancellationRequested) { throw new OperationCanceledException(cts.Token); }
@@ -107,7 +109,7 @@ namespace Logiciel_Assistant_LOL.Views
         {
             try { await Task.Delay(LoadingDelay, cts.Token); }
             catch (OperationCanceledException) { return; }
-            if (_cts == cts) { Render(TabLoadPhase.Loading, null); }
+            if (_cts == cts && _running is { IsCompleted: false }) { Render(TabLoadPhase.Loading, null); }
         }
 
         private void Render(TabLoadPhase phase, Exception? ex)

@@ -23,6 +23,7 @@ public partial class BuildListView : UserControl
         _parent = parent;
         RefreshBuilds();
         _ = LoadPublishedMapAsync();
+        Loaded += (_, _) => RefreshBuilds();
     }
 
     private async Task LoadPublishedMapAsync()

@@ -832,7 +832,7 @@ namespace Logiciel_Assistant_LOL.Views
                         bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                         bmp.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.None;
                         bmp.EndInit();
-                        bmp.Freeze();
+                        if (bmp.CanFreeze) bmp.Freeze();
                         bitmaps[slot] = bmp;
                     }
                     catch { bitmaps[slot] = null; }
