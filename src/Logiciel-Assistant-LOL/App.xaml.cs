@@ -86,6 +86,9 @@ namespace Logiciel_Assistant_LOL
             // Sentiers de jungle.
             JunglePathService.EnsureLoaded();
 
+            // Listes de tâches, lues par l'onglet et par le panneau de l'overlay.
+            TodoService.Load();
+
             StatsConfigService.Load();
 
             // Nettoyage des jeux d'objets exportés, au démarrage et à chaque fin de partie.

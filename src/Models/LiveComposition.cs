@@ -99,6 +99,9 @@ public class LiveComposition
     public string GameMode { get; set; } = string.Empty;
 
     public int Count => Order.Count + Chaos.Count + Unknown.Count;
+
+    /// <summary>Tous les joueurs : bleus, rouges, puis ceux sans côté.</summary>
+    public IEnumerable<LivePlayerRow> All => Order.Concat(Chaos).Concat(Unknown);
 }
 
 /// <summary>

@@ -9,8 +9,6 @@ namespace Logiciel_Assistant_LOL.Services;
 /// </summary>
 public static class LiveCompositionBuilder
 {
-    private const string DDragonCdn = "https://ddragon.leagueoflegends.com/cdn/";
-
     /// <summary>Composition de la partie en cache ; null sans partie. <paramref name="version"/> sert aux icônes.</summary>
     public static LiveComposition? FromCache(string version) =>
         LiveGameService.GetCachedPlayerList() is { } players
@@ -25,25 +23,21 @@ public static class LiveCompositionBuilder
         foreach (var p in players.EnumerateArray())
         {
             string key = LiveGameService.PlayerChampionKey(p);
-            string riotId = Str(p, "riotId");
+            string riotId = LiveGameService.Str(p, "riotId");
             var row = new LivePlayerRow
             {
-                Side = Str(p, "team") switch { "ORDER" => TeamSide.Order, "CHAOS" => TeamSide.Chaos, _ => TeamSide.Unknown },
-                IsLocal = localName.Length > 0 && Str(p, "riotIdGameName") == localName,
+                Side = LiveGameService.Str(p, "team") switch { "ORDER" => TeamSide.Order, "CHAOS" => TeamSide.Chaos, _ => TeamSide.Unknown },
+                IsLocal = localName.Length > 0 && LiveGameService.Str(p, "riotIdGameName") == localName,
                 ChampionKey = key,
-                ChampionName = Str(p, "championName"),
+                ChampionName = LiveGameService.Str(p, "championName"),
                 // Riot ID complet (« nom#tag ») : c'est lui que la recherche de partie du backend attend.
-                SummonerName = riotId.Contains('#') ? riotId : Str(p, "riotIdGameName"),
+                SummonerName = riotId.Contains('#') ? riotId : LiveGameService.Str(p, "riotIdGameName"),
                 Position = LiveGameService.PositionOf(p),
-                ChampionIconUri = version.Length > 0 && key.Length > 0 ? $"{DDragonCdn}{version}/img/champion/{key}.png" : "",
+                ChampionIconUri = version.Length > 0 && key.Length > 0 ? LiveGameService.ChampionIcon(key, version) : "",
             };
             if (row.IsLocal) composition.LocalSide = row.Side;
             (row.Side switch { TeamSide.Order => composition.Order, TeamSide.Chaos => composition.Chaos, _ => composition.Unknown }).Add(row);
         }
         return composition;
     }
-
-    private static string Str(JsonElement e, string name) =>
-        e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String
-            ? v.GetString() ?? "" : "";
 }

@@ -457,7 +457,7 @@ public static class LiveGameService
         return raw.StartsWith(prefix, StringComparison.Ordinal) ? raw[prefix.Length..] : NormalizeChampionName(Str(player, "championName"));
     }
 
-    private static string ChampionIcon(string key, string version) => $"{DDragonCdn}{version}/img/champion/{key}.png";
+    internal static string ChampionIcon(string key, string version) => $"{DDragonCdn}{version}/img/champion/{key}.png";
 
     /// <summary>Dernière version Data Dragon, lue une fois.</summary>
     public static async Task<string> GetVersion()
@@ -534,7 +534,7 @@ public static class LiveGameService
         e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var a) && a.ValueKind == JsonValueKind.Array
             ? a.EnumerateArray() : [];
 
-    private static string Str(JsonElement e, string name) =>
+    internal static string Str(JsonElement e, string name) =>
         e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.String
             ? v.GetString() ?? "" : "";
 

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Text.Json;
 using Logiciel_Assistant_LOL.Models;
 
@@ -12,15 +11,8 @@ public static class PatchNotesService
 {
     private const string FN = "patch-notes";
 
-    private static readonly HttpClient _http = new HttpClient();
-
     /// <summary>Dernière version Data Dragon (premier élément de versions.json).</summary>
-    public static async Task<string> GetDDragonVersionAsync()
-    {
-        var json = await _http.GetStringAsync("https://ddragon.leagueoflegends.com/api/versions.json");
-        using var doc = JsonDocument.Parse(json);
-        return doc.RootElement[0].GetString() ?? "";
-    }
+    public static Task<string> GetDDragonVersionAsync() => LiveGameService.GetVersion();
 
     /// <summary>
     /// Patchs publiés, du plus récent au plus ancien (ordre du backend). Liste vide si le

@@ -31,6 +31,6 @@ namespace Logiciel_Assistant_LOL.Services
 
         /// <summary>L'overlay affiche le résultat que montre le bandeau.</summary>
         public static bool OverlayTookOver(RunePageResult shown, RunePageResult? current)
-            => current is { } c && c == shown;
+            => current == shown;
     }
 }

@@ -58,6 +58,17 @@ public class SupabaseAuthService
     /// <summary>Dernier jeton d'accès connu, sans rafraîchissement.</summary>
     public string? AccessToken => _session?.AccessToken;
 
+    /// <summary>Requête du backend au nom du compte connecté (apikey + jeton) ; null hors connexion.</summary>
+    public async Task<HttpRequestMessage?> CreateAuthorizedRequestAsync(HttpMethod method, string url)
+    {
+        var token = await GetValidAccessTokenAsync();
+        if (string.IsNullOrEmpty(token)) return null;
+        var req = new HttpRequestMessage(method, url);
+        req.Headers.Add("apikey", _anonKey);
+        req.Headers.Add("Authorization", $"Bearer {token}");
+        return req;
+    }
+
     /// <summary>Jeton d'accès non expiré (rafraîchi s'il expire bientôt), ou null hors connexion. Un refresh
     /// token refusé par le serveur déconnecte ; hors ligne, le jeton actuel sert tant qu'il est valide.</summary>
     public async Task<string?> GetValidAccessTokenAsync()

@@ -65,7 +65,7 @@ public partial class LiveGameTab : UserControl
             // Version Data Dragon lue au démarrage ("" hors ligne : pas d'icônes).
             var composition = LiveCompositionBuilder.FromCache(ChampionService.GetCurrentVersion());
             var signature = composition == null ? null : string.Join("|",
-                composition.Order.Concat(composition.Chaos).Concat(composition.Unknown)
+                composition.All
                     .Select(r => $"{r.Side}:{r.ChampionKey}:{r.SummonerName}"));
             // Même partie : la composition (et ses rangs) est gardée.
             bool newGame = _composition == null || signature != _signature;
@@ -96,7 +96,7 @@ public partial class LiveGameTab : UserControl
     {
         _ranksState = LiveRanksUiState.Loading;
         Render();
-        var local = c.Order.Concat(c.Chaos).Concat(c.Unknown).FirstOrDefault(r => r.IsLocal);
+        var local = c.All.FirstOrDefault(r => r.IsLocal);
         LiveLookupResult? lookup = null;
         var state = LiveRanksUiState.Unavailable;
         try
@@ -120,7 +120,7 @@ public partial class LiveGameTab : UserControl
         }
         if (c != _composition) return;   // autre partie entre-temps
         if (state != LiveRanksUiState.Ready)
-            foreach (var row in c.Order.Concat(c.Chaos).Concat(c.Unknown))
+            foreach (var row in c.All)
                 row.Rank = LiveRank.Unavailable;
         _ranksState = state;
         _lookup = lookup;

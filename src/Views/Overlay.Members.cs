@@ -153,9 +153,7 @@ namespace Logiciel_Assistant_LOL.Views
             var metrics = MinimapTimerStyle.LabelMetrics(fontSize, ppd);
             double left = Math.Clamp(x - metrics.Width / 2, 0, Math.Max(0, side - metrics.Width));
             double top = Math.Clamp(y - metrics.Height / 2, 0, Math.Max(0, side - metrics.Height));
-            var ft = new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight, SpellValueTypeface,
-                                       fontSize, Brushes.White, ppd);
-            var geo = ft.BuildGeometry(new Point(0, 0));
+            var geo = SpellText(text, fontSize).BuildGeometry(new Point(0, 0));
             var contour = new Path
             {
                 Data = geo, Stroke = new SolidColorBrush(Color.FromRgb(15, 15, 15)),

@@ -74,8 +74,7 @@ public partial class ScenariosTab : UserControl, IVolatileEdit
         SetTool(Select);
 
         // La map de l'onglet Sentiers de jungle, si elle est déjà en cache.
-        var cached = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-            "Logiciel-Assistant-LOL", JunglePathService.MapCacheFileName);
+        var cached = JunglePathTab.CachedMapPath;
         CosmeticImageLoader.Load(MapImage, MapFallback, File.Exists(cached) ? cached : ScenarioService.MapImageUrl);
 
         Loaded += (_, _) =>

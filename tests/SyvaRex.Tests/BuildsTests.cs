@@ -8,12 +8,7 @@ namespace SyvaRex.Tests;
 // ItemBuildService has no storage override, so no test here calls a method that saves.
 public class BuildsTests
 {
-    private static void WithBuilds(Action test, params ItemBuild[] builds)
-    {
-        ItemBuildService.Builds.AddRange(builds);
-        try { test(); }
-        finally { foreach (var b in builds) ItemBuildService.Builds.Remove(b); }
-    }
+    private static void WithBuilds(Action test, params ItemBuild[] builds) => TestState.With(ItemBuildService.Builds, test, builds);
 
     [Fact]
     public void ActiveBuildsAreTheChampionsActiveOnesInPriorityThenAgeOrder()
@@ -110,11 +105,11 @@ public class BuildsTests
         Assert.Equal(remote.RemoteUpdatedAt, merged.RemoteUpdatedAt);
     }
 
-    private static RunePage Page(int primaryTree = 8000, int secondaryTree = 8100, params int[] shards) => new()
+    private static RunePage Page(int secondaryTree = 8100, int[]? shards = null) => new()
     {
-        Primary = new RunePrimary { Tree = primaryTree, Keystone = 8005, Perks = new() { 9111, 9104, 8014 } },
+        Primary = new RunePrimary { Tree = 8000, Keystone = 8005, Perks = new() { 9111, 9104, 8014 } },
         Secondary = new RuneSecondary { Tree = secondaryTree, Perks = new() { 8139, 8135 } },
-        Shards = shards.Length > 0 ? shards.ToList() : new() { 5005, 5008, 5011 },
+        Shards = shards?.ToList() ?? new() { 5005, 5008, 5011 },
     };
 
     [Fact]
@@ -123,7 +118,7 @@ public class BuildsTests
         Assert.Equal(new[] { 8005, 9111, 9104, 8014, 8139, 8135, 5005, 5008, 5011 }, Page().ToSelectedPerkIds());
 
         var sameTree = Page(secondaryTree: 8000);
-        var twoShards = Page(8000, 8100, 5005, 5008);
+        var twoShards = Page(shards: [5005, 5008]);
         var noSecondary = Page();
         noSecondary.Secondary = null;
         var zeroPerk = Page();

@@ -9,7 +9,6 @@ namespace SyvaRex.Tests;
 /// <summary>Champion select: rune pages written through the LCU, the rune notice, item-set export, the advisor.</summary>
 public class ChampSelectTests : IDisposable
 {
-    private readonly List<string> _log = new();
     private readonly FakeLcu _lcu = new();
 
     private static RunePage CompletePage() => new()
@@ -36,7 +35,7 @@ public class ChampSelectTests : IDisposable
     {
         FeatureFlagService.ResetForTests();
         Lcu.Lcu = _lcu;
-        Lcu.LogWriter = _log.Add;
+        Lcu.LogWriter = _ => { };
         Lcu.DesignatedPageFor = _ => null;
     }
 
@@ -48,20 +47,19 @@ public class ChampSelectTests : IDisposable
 
     private sealed class FakeLcu : Lcu.IRuneLcu
     {
-        public List<Lcu.LcuPageRead>? Pages = new();
-        public int Owned = 2;
+        public List<Lcu.LcuPageRead> Pages = new();
         public bool Reachable = true;
         public readonly List<string> Calls = new();
 
-        public Task<List<Lcu.LcuPageRead>?> GetPagesAsync() => Task.FromResult(Pages);
+        public Task<List<Lcu.LcuPageRead>?> GetPagesAsync() => Task.FromResult<List<Lcu.LcuPageRead>?>(Pages);
         public Task<Lcu.LcuPerksInventory?> GetInventoryAsync() =>
-            Task.FromResult<Lcu.LcuPerksInventory?>(new Lcu.LcuPerksInventory { OwnedPageCount = Owned });
+            Task.FromResult<Lcu.LcuPerksInventory?>(new Lcu.LcuPerksInventory { OwnedPageCount = 2 });
         public Task<string?> GetAccountIdAsync() => Task.FromResult<string?>("account-1");
         public Task<HttpResponseMessage?> SendAsync(HttpMethod method, string path, object? body = null)
         {
             Calls.Add($"{method} {path}");
             if (!Reachable) return Task.FromResult<HttpResponseMessage?>(null);
-            if (method == HttpMethod.Post) Pages!.Add(new Lcu.LcuPageRead { Id = 99, Name = Lcu.PageName, IsEditable = true, IsDeletable = true });
+            if (method == HttpMethod.Post) Pages.Add(new Lcu.LcuPageRead { Id = 99, Name = Lcu.PageName, IsEditable = true, IsDeletable = true });
             return Task.FromResult<HttpResponseMessage?>(new HttpResponseMessage(HttpStatusCode.OK));
         }
     }
@@ -107,8 +105,7 @@ public class ChampSelectTests : IDisposable
         Assert.Equal(RunePageOutcome.NothingToApply, await Lcu.ApplyForChampionAsync("Zed"));
 
         ItemBuildService.Builds.Add(Build("Zed", active: true, CompletePage()));
-        FeatureFlagService.Apply(new(StringComparer.OrdinalIgnoreCase)
-            { [Lcu.ApplyFlagKey] = new FlagState(false, FlagKind.Kill) }, persist: false);
+        TestState.Flags((Lcu.ApplyFlagKey, false));
         Assert.Equal(RunePageOutcome.NothingToApply, await Lcu.ApplyForChampionAsync("Zed"));
         Assert.Empty(_lcu.Calls);
     }
@@ -163,9 +160,8 @@ public class ChampSelectTests : IDisposable
         Assert.Equal(new[] { ("1055", 1), ("2003", 1) }, block.Items.Select(i => (i.Id, i.Count)));
         Assert.Equal("!!!wyrmforge-MonkeyKing-2.json", ItemSetExportService.FileNameFor("MonkeyKing", 1));
 
-        ChampionService.Champions.Add(new ChampionData { Id = "MonkeyKing", Name = "Wukong" });
-        try { Assert.Equal("MonkeyKing", ItemSetExportService.ResolveDDragonKey("wukong")); }
-        finally { ChampionService.Champions.RemoveAll(c => c.Id == "MonkeyKing"); }
+        TestState.With(ChampionService.Champions, () => Assert.Equal("MonkeyKing", ItemSetExportService.ResolveDDragonKey("wukong")),
+            new ChampionData { Id = "MonkeyKing", Name = "Wukong" });
         Assert.Equal("Kaisa", ItemSetExportService.ResolveDDragonKey("Kai'Sa"));
         Assert.Null(ItemSetExportService.ResolveDDragonKey(" "));
 
@@ -179,13 +175,7 @@ public class ChampSelectTests : IDisposable
     [Fact]
     public void AdvisorFindsOpenRolesAndMissingNeeds()
     {
-        var champions = new[]
-        {
-            new ChampionData { Id = "Jinx", Name = "Jinx", Tags = new() { "Marksman" } },
-            new ChampionData { Id = "Zed", Name = "Zed", Tags = new() { "Assassin" } },
-        };
-        ChampionService.Champions.AddRange(champions);
-        try
+        TestState.With(ChampionService.Champions, () =>
         {
             var team = new List<ChampSelectPick>
             {
@@ -204,8 +194,9 @@ public class ChampSelectTests : IDisposable
                 ChampionAdviceService.BuildVerdict(analysis));
             Assert.Equal(Logiciel_Assistant_LOL.I18n.Loc.I.T.ChampSelect.Verdict.NoPick,
                 ChampionAdviceService.BuildVerdict(ChampionAdviceService.Analyze(new())));
-        }
-        finally { foreach (var c in champions) ChampionService.Champions.Remove(c); }
+        },
+        new ChampionData { Id = "Jinx", Name = "Jinx", Tags = new() { "Marksman" } },
+        new ChampionData { Id = "Zed", Name = "Zed", Tags = new() { "Assassin" } });
     }
 
     [Theory]

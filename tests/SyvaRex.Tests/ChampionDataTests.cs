@@ -4,15 +4,11 @@ using Xunit;
 
 namespace SyvaRex.Tests;
 
-// ChampionService's list is static: the tests that read it live in this one class (no parallel run).
+// ChampionService's list is static: tests seed it through TestState.With (tests run one after another).
 public class ChampionDataTests
 {
     private static void WithChampions(Action test, params ChampionData[] champions)
-    {
-        ChampionService.Champions.AddRange(champions);
-        try { test(); }
-        finally { foreach (var c in champions) ChampionService.Champions.Remove(c); }
-    }
+        => TestState.With(ChampionService.Champions, test, champions);
 
     [Fact]
     public void GetByNameMatchesNameOrIdAndSearchFiltersByName()

@@ -28,9 +28,7 @@ public class OverlayTests : IDisposable
         if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
     }
 
-    private static void Flags(params (string Key, bool Value)[] flags)
-        => FeatureFlagService.Apply(flags.ToDictionary(f => f.Key, f => new FlagState(f.Value, FlagKind.Kill),
-                                                      StringComparer.OrdinalIgnoreCase), persist: false);
+    private static void Flags(params (string Key, bool Value)[] flags) => TestState.Flags(flags);
 
     [Fact]
     public void DisplayedConfigIsUserChoiceAndRemoteFlagsAndSessionMask()

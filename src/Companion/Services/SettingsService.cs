@@ -67,6 +67,7 @@ public static class SettingsService
         }
         set
         {
+            if (!double.IsFinite(value)) return; // panneau pas encore placé : un NaN bloquerait l'écriture des réglages
             var key = GetResolutionKey();
             _settings.SpellPanelPositions[key] = new SpellPanelPosition { Left = value, Top = SpellPanelTop };
             Save();
@@ -82,6 +83,7 @@ public static class SettingsService
         }
         set
         {
+            if (!double.IsFinite(value)) return;
             var key = GetResolutionKey();
             _settings.SpellPanelPositions[key] = new SpellPanelPosition { Left = SpellPanelLeft, Top = value };
             Save();

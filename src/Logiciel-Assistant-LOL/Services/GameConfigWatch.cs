@@ -55,6 +55,6 @@ namespace Logiciel_Assistant_LOL.Services
 
         private static (DateTime?, DateTime?) Stamps(string path)
             => (MinimapGeometryService.GameConfigStamp(path),
-                MinimapGeometryService.GameConfigStamp(Path.Combine(Path.GetDirectoryName(path) ?? "", PersistedSettingsService.FileName)));
+                MinimapGeometryService.GameConfigStamp(PersistedSettingsService.PathFor(path)));
     }
 }

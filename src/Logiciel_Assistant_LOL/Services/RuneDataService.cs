@@ -75,9 +75,7 @@ public static class RuneDataService
         {
             try
             {
-                var versionsJson = await _http.GetStringAsync("https://ddragon.leagueoflegends.com/api/versions.json");
-                using var versionsDoc = JsonDocument.Parse(versionsJson);
-                var version = versionsDoc.RootElement[0].GetString() ?? "";
+                var version = await LiveGameService.GetVersion();
                 trees = ParseDDragon(await _http.GetStringAsync(
                     $"https://ddragon.leagueoflegends.com/cdn/{version}/data/fr_FR/runesReforged.json"));
             }

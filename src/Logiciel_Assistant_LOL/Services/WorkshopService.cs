@@ -74,7 +74,6 @@ public static class WorkshopService
     };
 
     private static string BaseUrl => AppConfig.SupabaseUrl;
-    private static string AnonKey => AppConfig.SupabaseAnonKey;
 
     private static SupabaseAuthService? _auth;
     private static readonly HttpClient _authHttp = new();
@@ -83,17 +82,8 @@ public static class WorkshopService
     /// utilisent le JWT de l'utilisateur.</summary>
     public static void ConfigureAuth(SupabaseAuthService auth) => _auth = auth;
 
-    private static async Task<HttpRequestMessage?> AuthRequestAsync(HttpMethod method, string url)
-    {
-        if (_auth == null) return null;
-        var token = await _auth.GetValidAccessTokenAsync();
-        if (string.IsNullOrEmpty(token)) return null;
-
-        var req = new HttpRequestMessage(method, url);
-        req.Headers.Add("apikey", AnonKey);
-        req.Headers.Add("Authorization", $"Bearer {token}");
-        return req;
-    }
+    private static Task<HttpRequestMessage?> AuthRequestAsync(HttpMethod method, string url)
+        => _auth?.CreateAuthorizedRequestAsync(method, url) ?? Task.FromResult<HttpRequestMessage?>(null);
 
     // ── Fetch ────────────────────────────────────────────────────
     public static async Task LoadAsync()

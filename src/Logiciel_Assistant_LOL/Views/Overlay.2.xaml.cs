@@ -372,7 +372,6 @@ namespace Logiciel_Assistant_LOL.Views
             if (!CommitPanelDrop(EnemyTrackerBorder, _dragStartLeft, _dragStartTop)) return;
             SaveTrackerPosition(Canvas.GetLeft(EnemyTrackerBorder), Canvas.GetTop(EnemyTrackerBorder));
             // Also persist the spell panel's current position.
-            if (double.IsNaN(Canvas.GetLeft(SpellDamagePanel)) || double.IsNaN(Canvas.GetTop(SpellDamagePanel))) return; // pas encore placé : NaN bloquerait l'écriture des réglages
             Logiciel_Assistant_LOL.Services.SettingsService.SpellPanelLeft = Canvas.GetLeft(SpellDamagePanel);
             Logiciel_Assistant_LOL.Services.SettingsService.SpellPanelTop = Canvas.GetTop(SpellDamagePanel);
         }

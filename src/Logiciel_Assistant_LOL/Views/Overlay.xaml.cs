@@ -361,7 +361,6 @@ namespace Logiciel_Assistant_LOL.Views
 
             OverlayConfigService.Load();
             StatsConfigService.Load();
-            TodoService.Load();
             JunglePathService.EnsureLoaded();
             ItemBuildService.EnsureLoaded();
             ResolveMinimapGeometry();

@@ -319,7 +319,6 @@ public partial class OverlayConfigTab : UserControl
     private void UpdateTodoCheckboxState()
     {
         var available = TodoService.ActiveList != null;
-        ShowTodoPanel.IsEnabled = available;
         NoActiveTodoHint.Visibility = available ? Visibility.Collapsed : Visibility.Visible;
 
         _loading = true;

@@ -64,7 +64,8 @@ namespace Logiciel_Assistant_LOL.Services
 
         /// <summary>True si le resultat provient d'une tentative d'ecriture menee a son terme.</summary>
         public static bool IsFinal(RunePageOutcome outcome) =>
-            outcome is >= RunePageOutcome.Replaced and <= RunePageOutcome.Failed or RunePageOutcome.DesignatedRewritten;
+            outcome is RunePageOutcome.Replaced or RunePageOutcome.Created or RunePageOutcome.NoSlotAvailable
+                or RunePageOutcome.Failed or RunePageOutcome.DesignatedRewritten;
 
         /// <summary>
         /// True si une nouvelle application peut etre tentee apres synchronisation : seules les ecritures reussies

@@ -28,10 +28,13 @@ public static class PersistedSettingsService
     // Écart au-delà duquel deux échelles diffèrent (game.cfg les écrit à 4 décimales).
     private const double ScaleTolerance = 5e-5;
 
+    /// <summary>PersistedSettings.json, dans le dossier de game.cfg.</summary>
+    public static string PathFor(string gameCfgPath) => Path.Combine(Path.GetDirectoryName(gameCfgPath) ?? "", FileName);
+
     /// <summary>Lit la section HUD de PersistedSettings.json, dans le dossier de game.cfg.</summary>
     public static PersistedRead Read(string gameCfgPath)
     {
-        string path = Path.Combine(Path.GetDirectoryName(gameCfgPath) ?? "", FileName);
+        string path = PathFor(gameCfgPath);
         try
         {
             if (!File.Exists(path)) return new PersistedRead(path, null, "introuvable");
@@ -112,7 +115,7 @@ public static class PersistedSettingsService
 
     /// <summary>Signature du contexte : la clé seule sans divergence, sinon la clé suivie des divergences.</summary>
     public static string Signature(string key, IReadOnlyList<string> divergences)
-        => divergences is null || divergences.Count == 0
+        => divergences.Count == 0
             ? key
             : key + "|persisted[" + string.Join(";", divergences) + "]";
 }

@@ -56,7 +56,7 @@ namespace Logiciel_Assistant_LOL.Views
         private static string AppDataDir => System.IO.Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Logiciel-Assistant-LOL");
         private static string UserMapPath => System.IO.Path.Combine(AppDataDir, "Minimap.png");
-        private static string CachedMapPath => System.IO.Path.Combine(AppDataDir, "map11_16.20.1.png");
+        internal static string CachedMapPath => System.IO.Path.Combine(AppDataDir, "map11_16.20.1.png");
 
         private void LoadMapImage()
         {

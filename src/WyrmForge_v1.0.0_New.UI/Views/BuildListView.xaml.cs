@@ -21,9 +21,9 @@ public partial class BuildListView : UserControl
     {
         InitializeComponent();
         _parent = parent;
-        RefreshBuilds();
         _ = LoadPublishedMapAsync();
-        Loaded += (_, _) => RefreshBuilds();
+        Loaded += (_, _) => RefreshBuilds(); // à chaque affichage : un build enregistré depuis le Workshop apparaît
+
     }
 
     private async Task LoadPublishedMapAsync()
