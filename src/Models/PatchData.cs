@@ -25,7 +25,6 @@ public class PatchCounts
 /// <summary>Un patch publié par le backend (fonction "patch-notes").</summary>
 public class PatchNote
 {
-    [JsonPropertyName("id")] public string? Id { get; set; }
     [JsonPropertyName("version")] public string Version { get; set; } = "";
     [JsonPropertyName("title")] public string Title { get; set; } = "";
     [JsonPropertyName("summary_jsonb")] public PatchSummary Summary { get; set; } = new();

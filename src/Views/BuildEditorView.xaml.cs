@@ -112,7 +112,11 @@ public partial class BuildEditorView : UserControl, IVolatileEdit
         _build.Champion = (ChampionBox.Text ?? "").Trim();
     }
 
-    private void Header_Changed(object sender, TextChangedEventArgs e) => MarkDirty();
+    // Le ComboBox recopie son texte à l'application de son modèle : seule une vraie différence compte.
+    private void Header_Changed(object sender, TextChangedEventArgs e)
+    {
+        if (NameBox.Text.Trim() != _build.Name || (ChampionBox.Text ?? "").Trim() != _build.Champion) MarkDirty();
+    }
 
     // ── Barre du haut ────────────────────────────────────────────────────
 

@@ -34,6 +34,11 @@ public partial class EquipmentTab : UserControl
             ShowMessage(Loc.I.T.Light.Shop.Unavailable);
             return;
         }
+        if (App.Auth?.IsLoggedIn != true)
+        {
+            ShowMessage(Loc.I.T.Light.ForgeErrors.NotSignedIn);
+            return;
+        }
 
         // Solde affiché ailleurs (BalanceChanged) : rafraîchi à chaque ouverture.
         _ = forge.RefreshBalanceAsync();

@@ -135,8 +135,8 @@ public partial class LiveGameTab : UserControl
 
         var info = new List<string> { d.GameInProgress };
         if (c.GameMode.Length > 0) info.Add(ModeLabel(c.GameMode));
-        info.Add(string.Format(c.Count == 1 ? d.PlayerCountOne : d.PlayerCountOther, c.Count));
-        if (c.Unknown.Count > 0) info.Add(string.Format(c.Unknown.Count == 1 ? d.UnknownSideOne : d.UnknownSideOther, c.Unknown.Count));
+        info.Add(string.Format(Loc.I.Plural(c.Count, d.PlayerCountOne, d.PlayerCountOther), c.Count));
+        if (c.Unknown.Count > 0) info.Add(string.Format(Loc.I.Plural(c.Unknown.Count, d.UnknownSideOne, d.UnknownSideOther), c.Unknown.Count));
         InfoText.Text = string.Join("  ·  ", info);
         RanksText.Text = SpectatorLookupService.MessageFor(_ranksState, _lookup?.RetryAfterS, _lookup?.ResetsInS);
 

@@ -73,6 +73,9 @@ namespace Logiciel_Assistant_LOL.Views
 
         private string StructureMeasurementStatus() => _structureSession.Describe();
 
+        /// <summary>Captures en échec (runtime OpenCV absent…) : comme la barre des sorts, trois essais au plus.</summary>
+        private int _structureCaptureFailures;
+
         /// <summary>
         /// Mesure des structures sur la minimap : cinq captures du carré du calque à partir de 60 s, jeu au premier
         /// plan, puis consensus enregistré pour le contexte.
@@ -80,7 +83,7 @@ namespace Logiciel_Assistant_LOL.Views
         private void UpdateStructureMeasurement(double gameTime)
         {
             // Détection coupée à distance : aucune session liée, les fantômes restent affichés.
-            if (!FeatureFlagService.IsEnabled("minimap_structure_detection_enabled")) return;
+            if (!FeatureFlagService.IsEnabled("minimap_structure_detection_enabled") || _structureCaptureFailures >= 3) return;
             MinimapGeometry g = TimerLayerGeometry();
             if (!g.IsKnown) return;
             _structureSession.BindGeometry(g.Left, g.Top, g.Size);
@@ -105,7 +108,11 @@ namespace Logiciel_Assistant_LOL.Views
                 })
                 .ContinueWith(t => Dispatcher.InvokeAsync(() =>
                 {
-                    if (t.IsFaulted) App.LogError("Overlay.UpdateStructureMeasurement", t.Exception);
+                    if (t.IsFaulted)
+                    {
+                        _structureCaptureFailures++;
+                        App.LogError("Overlay.UpdateStructureMeasurement", t.Exception);
+                    }
                     if (!t.IsCompletedSuccessfully || t.Result is null)
                     {
                         _structureSession.CancelCapture(version);
@@ -185,7 +192,11 @@ namespace Logiciel_Assistant_LOL.Views
         private void ItemAdvice_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
-            _itemAdviceOverlay ??= new ItemAdviceOverlay();
+            if (_itemAdviceOverlay is null)
+            {
+                _itemAdviceOverlay = new ItemAdviceOverlay();
+                _itemAdviceOverlay.Closed += (_, _) => _itemAdviceOverlay = null;   // fermée (Alt+F4) : une neuve au prochain clic
+            }
             if (_itemAdviceOverlay.IsVisible) _itemAdviceOverlay.HidePanel();
             else _itemAdviceOverlay.ShowPanel();
         }

@@ -301,7 +301,7 @@ namespace Logiciel_Assistant_LOL.Views
         }
 
         private FrameworkElement[] TransparentBlocks()
-            => _transparentBlocks ??= new FrameworkElement[] { OrderPanel, ChaosPanel, TimelinePanel, SpellDamagePanel };
+            => _transparentBlocks ??= new FrameworkElement[] { OrderPanel, ChaosPanel, TimelinePanel, ClassicTimersPanel, SpellDamagePanel };
 
         private IEnumerable<Rect> MinimapTimerInkInWindow()
         {

@@ -142,7 +142,7 @@ public partial class ScenariosTab : UserControl, IVolatileEdit
         int count = scenario.Drawings.Count;
         text.Children.Add(new TextBlock
         {
-            Text = string.Format(count == 1 ? d.ElementCountOne : d.ElementCountOther, count),
+            Text = string.Format(Loc.I.Plural(count, d.ElementCountOne, d.ElementCountOther), count),
             Foreground = (Brush)FindResource("TextMutedBrush"),
             FontSize = 11,
         });

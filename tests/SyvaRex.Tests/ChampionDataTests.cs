@@ -94,7 +94,7 @@ public class PatchNotesTests
     public void PatchesMapFromTheBackendRows()
     {
         const string json = """
-        [{"id":"p1","version":"14.11","title":"Patch 14.11","image_url":"https://x/b.jpg","published_at":"2024-05-29T10:00:00+00:00",
+        [{"id":17,"version":"14.11","title":"Patch 14.11","image_url":"https://x/b.jpg","published_at":"2024-05-29T10:00:00+00:00",
           "summary_jsonb":{"subtitle":"Mi-saison","highlights":["Mages"],"counts":{"champions":1,"items":1,"runes":0,"systeme":0},
             "champions":[{"name":"Wukong","type":"buff","description":"d","ddragon_key":"MonkeyKing",
               "changes":[{"label":"Dégâts","spell":"Q","before":"20","after":"30"}]}],

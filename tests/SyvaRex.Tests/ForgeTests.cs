@@ -15,8 +15,15 @@ public class ForgeTests
     public void CatalogueKeepsTheAvailabilityWindowAndSortsByTierThenPrice()
     {
         var now = new DateTime(2025, 6, 1, 12, 0, 0, DateTimeKind.Utc);
+        // East of UTC, System.Text.Json turns the server's "+00:00" times into local ones.
+        var tz = Environment.GetEnvironmentVariable("TZ");
+        Environment.SetEnvironmentVariable("TZ", "Europe/Paris");
+        TimeZoneInfo.ClearCachedData();
+        var sinceHalfAnHour = System.Text.Json.JsonSerializer.Deserialize<ForgeService.Cosmetic>(
+            """{"slug":"since-half-an-hour","rarity":"common","price_scales":20,"available_from":"2025-06-01T11:30:00+00:00"}""")!;
         var list = new List<ForgeService.Cosmetic>
         {
+            sinceHalfAnHour,
             C("common-cheap", "common", 10),
             C("rare-dear", "rare", 500, from: now.AddDays(-1)),
             C("legendary", "legendary", 900, until: now.AddDays(1)),
@@ -26,9 +33,11 @@ public class ForgeTests
             C("expired", "legendary", 1, until: now.AddSeconds(-1)),
         };
 
-        var slugs = ForgeService.Catalogue(list, now).Select(c => c.Slug);
+        var slugs = ForgeService.Catalogue(list, now).Select(c => c.Slug).ToList();
+        Environment.SetEnvironmentVariable("TZ", tz);
+        TimeZoneInfo.ClearCachedData();
 
-        Assert.Equal(["legendary", "rare-cheap", "rare-dear", "unknown-tier", "common-cheap"], slugs);
+        Assert.Equal(["legendary", "rare-cheap", "rare-dear", "unknown-tier", "common-cheap", "since-half-an-hour"], slugs);
         Assert.Equal(0, ForgeService.TierRank("mythic"));
     }
 

@@ -84,7 +84,7 @@ public class ForgeService
     {
         try
         {
-            using var req = await AuthRequestAsync(HttpMethod.Get, $"{_supabaseUrl}/rest/v1/profiles?select=tier,subscription_ends_at&limit=1");
+            using var req = await AuthRequestAsync(HttpMethod.Get, $"{_supabaseUrl}/rest/v1/profiles?select=tier,subscription_ends_at&id=eq.{Uri.EscapeDataString(_auth.CurrentUser?.Id ?? "")}&limit=1");
             if (req is null) return null;
             var res = await _http.SendAsync(req);
             if (!res.IsSuccessStatusCode) return null;
@@ -211,7 +211,7 @@ public class ForgeService
     }
 
     internal static List<Cosmetic> Catalogue(List<Cosmetic> list, DateTime now) =>
-        list.Where(c => (!c.AvailableFrom.HasValue || c.AvailableFrom.Value <= now) && (!c.AvailableUntil.HasValue || c.AvailableUntil.Value >= now))
+        list.Where(c => (!c.AvailableFrom.HasValue || c.AvailableFrom.Value.ToUniversalTime() <= now) && (!c.AvailableUntil.HasValue || c.AvailableUntil.Value.ToUniversalTime() >= now))
             .OrderByDescending(c => TierRank(c.Rarity)).ThenBy(c => c.PriceScales).ToList();
 
     /// <summary>Owned cosmetic ids for the signed-in user (empty when signed out).</summary>

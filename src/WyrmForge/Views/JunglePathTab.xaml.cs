@@ -49,7 +49,8 @@ namespace Logiciel_Assistant_LOL.Views
             LoadChampionList();
             _savedState = EditorState();
 
-            Loaded += (s, e) => { UpdateMapSize(); BuildCampsPanel(); RedrawAll(); };
+            // À chaque affichage : un chemin enregistré depuis le Workshop apparaît.
+            Loaded += (s, e) => { UpdateMapSize(); BuildCampsPanel(); RedrawAll(); RefreshPathList(); };
             MapCanvas.SizeChanged += (s, e) => { UpdateMapSize(); RedrawAll(); };
         }
 

@@ -21,8 +21,8 @@ public partial class BuildListView : UserControl
     {
         InitializeComponent();
         _parent = parent;
-        _ = LoadPublishedMapAsync();
-        Loaded += (_, _) => RefreshBuilds(); // à chaque affichage : un build enregistré depuis le Workshop apparaît
+        // À chaque affichage : un build enregistré depuis le Workshop apparaît, les publications suivent la session.
+        Loaded += (_, _) => { RefreshBuilds(); _ = LoadPublishedMapAsync(); };
 
     }
 

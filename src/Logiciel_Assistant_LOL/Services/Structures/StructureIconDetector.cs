@@ -62,7 +62,7 @@ public static class StructureIconDetector
     }
 
     /// <summary>
-    /// La meilleure tache du rayon : score = rondeur (aire du contour sur l'ellipse de son cadre, ≤ 1)
+    /// La meilleure tache du rayon : score = rondeur (aire de la tache, contour plus son demi-périmètre, sur l'ellipse de son cadre, ≤ 1)
     /// × proximité (1 au point attendu, 0,5 au bord du rayon).
     /// </summary>
     private static StructureObservation? Find(Mat mask, double cx, double cy, double radius, int width, int height)
@@ -84,7 +84,7 @@ public static class StructureIconDetector
             double x = zone.X + m.M10 / m.M00, y = zone.Y + m.M01 / m.M00;
             double distance = Math.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy));
             if (distance > radius) continue;
-            double rondeur = Math.Min(1, m.M00 / (Math.PI / 4 * box.Width * box.Height));
+            double rondeur = Math.Min(1, (m.M00 + Cv2.ArcLength(contour, true) / 2) / (Math.PI / 4 * box.Width * box.Height));
             double score = rondeur * (1 - 0.5 * distance / radius);
             if (best is not { } b || score > b.Score)
                 best = new StructureObservation((x + 0.5) / width, (y + 0.5) / height, score);
