@@ -44,6 +44,24 @@ public class I18nTests
     }
 
     [Fact]
+    public void EveryXamlTrPathIsAStringInBothLanguages()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "src", "Logiciel_Assistant_LOL.csproj"))) dir = dir.Parent!;
+        var fr = Leaves(Fr.D);
+        var en = Leaves(En.D);
+        var paths = Directory.EnumerateFiles(Path.Combine(dir.FullName, "src"), "*.xaml", SearchOption.AllDirectories)
+            .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"\{loc:Tr\s+(?:Path=)?([^}\s]+)\s*\}").Select(m => "." + m.Groups[1].Value))
+            .ToList();
+        Assert.True(paths.Count > 100);
+        foreach (var path in paths)
+        {
+            Assert.False(string.IsNullOrWhiteSpace(fr.GetValueOrDefault(path)), "fr " + path);
+            Assert.False(string.IsNullOrWhiteSpace(en.GetValueOrDefault(path)), "en " + path);
+        }
+    }
+
+    [Fact]
     public void LanguageParsingCultureAndPlurals()
     {
         Assert.Equal(Lang.En, Loc.Parse("EN"));

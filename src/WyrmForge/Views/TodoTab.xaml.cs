@@ -21,6 +21,7 @@ public partial class TodoTab : UserControl
         InitializeComponent();
         TodoService.Load();
         RefreshList();
+        ShowCreatePanel(false);
     }
 
     private void RefreshList()
