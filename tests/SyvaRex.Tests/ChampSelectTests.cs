@@ -173,6 +173,32 @@ public class ChampSelectTests : IDisposable
     }
 
     [Fact]
+    public void ActiveBuildsAreExportedInPlaceOfOurStaleFilesAndOthersAreKept()
+    {
+        var dir = Directory.CreateTempSubdirectory("config").FullName;
+        var recommended = Directory.CreateDirectory(Path.Combine(dir, "Global", "Recommended")).FullName;
+        ItemSetExportService.ConfigDirOverride = dir;
+        try
+        {
+            File.WriteAllText(Path.Combine(recommended, "!!!wyrmforge-Ahri-2.json"), "{\"blocks\":[]}");
+            File.WriteAllText(Path.Combine(recommended, "!!!wyrmforge-Mine.json"), "{\"uid\":\"u1\",\"blocks\":[]}");
+            TestState.Flags((ItemSetExportService.ExportFlagKey, true));
+            ItemBuildService.Builds.Add(Build("Ahri", active: true));
+
+            Assert.Equal(1, ItemSetExportService.ExportActiveBuilds("Ahri"));
+            Assert.Equal(new[] { "!!!wyrmforge-Ahri-1.json", "!!!wyrmforge-Mine.json" },
+                Directory.GetFiles(recommended).Select(Path.GetFileName).Order());
+            Assert.Contains("\"blocks\":[{\"type\":\"Start\"", File.ReadAllText(Path.Combine(recommended, "!!!wyrmforge-Ahri-1.json")));
+            Assert.Equal(1, ItemSetExportService.CleanUp());
+        }
+        finally
+        {
+            ItemSetExportService.ConfigDirOverride = null;
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
     public void AdvisorFindsOpenRolesAndMissingNeeds()
     {
         TestState.With(ChampionService.Champions, () =>

@@ -1,14 +1,88 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
+using Logiciel_Assistant_LOL.I18n;
 using Logiciel_Assistant_LOL.Models;
 using Logiciel_Assistant_LOL.Services;
 using Xunit;
 
 namespace SyvaRex.Tests;
 
-// WyrmBackendService n'a pas de handler injectable : ClaudeService est couvert par sa lecture du quota ;
-// MatchUpService écrit dans un chemin fixe, sans override : pas de test de stockage.
 public class MatchUpTests
 {
+    [Fact]
+    public void MatchUpsAreSavedAndReadBackWithRolesAndLevelsNormalized()
+    {
+        // Fixed path under AppData, as for TodoService: a temporary folder for this process (the only test of MatchUpService).
+        var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        var dir = Directory.CreateTempSubdirectory("matchups").FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+        try
+        {
+            MatchUpService.Load();
+            var kept = new MatchUp { Name = "Draft" };
+            var removed = new MatchUp();
+            MatchUpService.Add(kept);
+            MatchUpService.Add(removed);
+            MatchUpService.Update(new MatchUp
+            {
+                Id = kept.Id, Name = "Top lane",
+                Allies = { new MatchUpChampion { Name = "Darius", Role = " top ", Level = 25 } },
+                Enemies = { new MatchUpChampion { Name = "Teemo", Role = "bottom", Level = 19 } },
+            });
+            MatchUpService.Remove(removed.Id);
+            Assert.StartsWith(dir, Directory.GetFiles(dir, "matchups.json", SearchOption.AllDirectories).Single());
+
+            MatchUpService.Load();
+            var back = Assert.Single(MatchUpService.MatchUps);
+            Assert.Equal((kept.Id, "Top lane"), (back.Id, back.Name));
+            Assert.Equal(("TOP", 20), (back.Allies[0].Role, back.Allies[0].Level));
+            Assert.Equal((null, 18), (back.Enemies[0].Role, back.Enemies[0].Level));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    // The backend client the app creates, against a local server answering the status and body of each case.
+    [Theory]
+    [InlineData(200, """{"analysis":"Trade at 3"}""", "Trade at 3")]
+    [InlineData(200, """{"analysis":" "}""", "EmptyAnalysis")]
+    [InlineData(429, """{"used":9,"limit":10,"remaining":1,"costs":{"quick":2}}""", "QuotaShortOne", 1, 2)]
+    [InlineData(429, """{"used":10,"limit":10,"remaining":0,"costs":{"quick":2}}""", "QuotaExhausted", 10, 10)]
+    [InlineData(401, "{}", "Unauthenticated")]
+    [InlineData(502, "", "Unavailable")]
+    [InlineData(500, "{}", "Unexpected")]
+    public async Task AnalysisRepliesMapToWhatTheUserReads(int status, string body, string expected, int a = 0, int b = 0)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+        probe.Stop();
+        using var server = new HttpListener { Prefixes = { url } };
+        server.Start();
+        _ = Task.Run(async () =>
+        {
+            var ctx = await server.GetContextAsync();
+            ctx.Response.StatusCode = status;
+            await ctx.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+            ctx.Response.Close();
+        });
+        SupabaseAuthService.SessionDirOverride = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));   // signed out
+        _ = new WyrmBackendService(url, "anon", new SupabaseAuthService(url, "anon"));
+        SupabaseAuthService.SessionDirOverride = null;
+
+        var result = await ClaudeService.AnalyzeMatchUpAsync(new MatchUp(), advanced: false);
+
+        var errors = Loc.I.T.Analysis.Errors;
+        var text = typeof(AnalysisErrorsDict).GetProperty(expected)?.GetValue(errors) as string ?? expected;
+        Assert.Equal(string.Format(text, a, b, errors.QuickLower), result.Text);
+        Assert.Equal((text == expected, status == 429), (result.Success, result.OverQuota));
+    }
+
     [Fact]
     public void RolesNormalizeToKnownPostsAndTopAloneReachesLevelTwenty()
     {

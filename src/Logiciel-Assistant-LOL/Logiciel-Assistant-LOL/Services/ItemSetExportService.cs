@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -96,7 +97,7 @@ public static class ItemSetExportService
         }
         catch (Exception ex)
         {
-            App.LogError("ItemSetExportService.ExportActiveBuilds", ex);
+            LogError("ItemSetExportService.ExportActiveBuilds", ex);
             return 0;
         }
     }
@@ -191,10 +192,14 @@ public static class ItemSetExportService
         }
         catch (Exception ex)
         {
-            App.LogError("ItemSetExportService.CleanUp", ex);
+            LogError("ItemSetExportService.CleanUp", ex);
         }
         return removed;
     }
+
+    /// <summary>Kept apart so the JIT loads App (WPF) only on a real error.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static void LogError(string source, Exception ex) => App.LogError(source, ex);
 
     // ── Pure helpers (testable) ────────────────────────────────────────────
 
