@@ -14,11 +14,7 @@ public class MatchUpTests
     [Fact]
     public void MatchUpsAreSavedAndReadBackWithRolesAndLevelsNormalized()
     {
-        // Fixed path under AppData, as for TodoService: a temporary folder for this process (the only test of MatchUpService).
-        var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        var dir = Directory.CreateTempSubdirectory("matchups").FullName;
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        try
+        TestState.InTempConfig(dir =>
         {
             MatchUpService.Load();
             var kept = new MatchUp { Name = "Draft" };
@@ -39,12 +35,7 @@ public class MatchUpTests
             Assert.Equal((kept.Id, "Top lane"), (back.Id, back.Name));
             Assert.Equal(("TOP", 20), (back.Allies[0].Role, back.Allies[0].Level));
             Assert.Equal((null, 18), (back.Enemies[0].Role, back.Enemies[0].Level));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
-            Directory.Delete(dir, true);
-        }
+        });
     }
 
     // The backend client the app creates, against a local server answering the status and body of each case.

@@ -9,12 +9,7 @@ public class TodoTests
     [Fact]
     public void OneListIsActiveAndTicksAreSavedAndReadBack()
     {
-        // TodoService keeps its file under the user's AppData folder, fixed when the class is first used:
-        // point that folder at a temporary one for this process (the only test that touches TodoService).
-        var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        var dir = Directory.CreateTempSubdirectory("todo").FullName;
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-        try
+        TestState.InTempConfig(dir =>
         {
             TodoService.Load();
             var laning = new TodoList { Title = "Laning", Items = { new TodoItem { Text = "Ward at 2:45" } } };
@@ -39,11 +34,6 @@ public class TodoTests
             TodoService.Load();
             Assert.Null(TodoService.ActiveList);
             Assert.Equal("Laning", Assert.Single(TodoService.Lists).Title);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
-            Directory.Delete(dir, true);
-        }
+        });
     }
 }
