@@ -15,6 +15,7 @@ namespace Logiciel_Assistant_LOL.Services
             "todolists.json");
 
         private static List<TodoList> _lists = new();
+        private static bool _loadFailed;
 
         public static List<TodoList> Lists => _lists;
         public static TodoList? ActiveList => _lists.FirstOrDefault(l => l.IsActive);
@@ -26,10 +27,12 @@ namespace Logiciel_Assistant_LOL.Services
                 if (!File.Exists(_filePath)) return;
                 var json = File.ReadAllText(_filePath);
                 _lists = JsonSerializer.Deserialize<List<TodoList>>(json) ?? new List<TodoList>();
+                _loadFailed = false;
             }
             catch
             {
                 _lists = new List<TodoList>();
+                _loadFailed = true;
             }
         }
 
@@ -38,6 +41,11 @@ namespace Logiciel_Assistant_LOL.Services
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(_filePath)!);
+                if (_loadFailed)
+                {
+                    if (File.Exists(_filePath)) File.Copy(_filePath, _filePath + ".bak", true);
+                    _loadFailed = false;
+                }
                 var json = JsonSerializer.Serialize(_lists, new JsonSerializerOptions { WriteIndented = true });
                 File.WriteAllText(_filePath, json);
             }
