@@ -22,6 +22,8 @@ namespace Logiciel_Assistant_LOL.Services
 
         private static List<TrackedAccount> _accounts = new();
 
+        private static bool _saveBlocked;
+
         /// <summary>Comptes connus (ordre d'ajout).</summary>
         public static IReadOnlyList<TrackedAccount> All => _accounts;
 
@@ -30,6 +32,7 @@ namespace Logiciel_Assistant_LOL.Services
         private static void Load()
         {
             _accounts = new List<TrackedAccount>();
+            _saveBlocked = false;
             try
             {
                 if (!File.Exists(StorePath)) return;
@@ -38,11 +41,14 @@ namespace Logiciel_Assistant_LOL.Services
             catch
             {
                 _accounts = new List<TrackedAccount>();
+                try { File.Copy(StorePath, StorePath + ".bak", true); }
+                catch { _saveBlocked = true; }
             }
         }
 
         private static void Save()
         {
+            if (_saveBlocked) return;
             try
             {
                 Directory.CreateDirectory(StoreDir);
