@@ -29,7 +29,11 @@ public static class MatchUpService
             BackupOnce();
             Migrate();
         }
-        catch { _matchUps = []; }
+        catch
+        {
+            _matchUps = [];
+            try { File.Copy(_filePath, Path.ChangeExtension(_filePath, ".corrupt.json"), true); } catch { }
+        }
     }
 
     private static void BackupOnce()
