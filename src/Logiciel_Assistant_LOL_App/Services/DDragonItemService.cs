@@ -14,6 +14,7 @@ public static class DDragonItemService
     private static readonly HttpClient _http = new();
     private static List<BuildItem>? _cachedItems = null;
     private static string _cachedVersion = "";
+    private static bool _refreshSucceeded = false;
     private static readonly string _cacheFilePath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Logiciel-Assistant-LOL", "items_cache.json");
     private static readonly string _versionFilePath = Path.Combine(
@@ -68,7 +69,7 @@ public static class DDragonItemService
             if (savedVersion != currentVersion + "_" + _cacheSchemaVersion || !File.Exists(_cacheFilePath))
             {
                 await RefreshItemsAsync(currentVersion);
-                await File.WriteAllTextAsync(_versionFilePath, currentVersion + "_" + _cacheSchemaVersion);
+                if (_refreshSucceeded) await File.WriteAllTextAsync(_versionFilePath, currentVersion + "_" + _cacheSchemaVersion);
             }
             else
             {
@@ -77,11 +78,23 @@ public static class DDragonItemService
                 if (cached is not null && cached.Count > 0) _cachedItems = cached;
             }
         }
-        catch (Exception) { }
+        catch (Exception)
+        {
+            try
+            {
+                if (File.Exists(_cacheFilePath))
+                {
+                    List<BuildItem>? cached = JsonSerializer.Deserialize<List<BuildItem>>(await File.ReadAllTextAsync(_cacheFilePath));
+                    if (cached is not null && cached.Count > 0) _cachedItems = cached;
+                }
+            }
+            catch { }
+        }
     }
 
     public static async Task RefreshItemsAsync(string? version = null)
     {
+        _refreshSucceeded = false;
         try
         {
             if (version is null)
@@ -180,6 +193,7 @@ public static class DDragonItemService
             _cachedItems = items.OrderBy(i => i.Gold).ToList();
             Directory.CreateDirectory(Path.GetDirectoryName(_cacheFilePath)!);
             await File.WriteAllTextAsync(_cacheFilePath, JsonSerializer.Serialize(_cachedItems));
+            _refreshSucceeded = true;
         }
         catch (Exception) { }
     }
