@@ -28,6 +28,10 @@ public partial class Overlay : Window, ILocalizable
             return;
         }
         MinimapGeometry geometry = TimerLayerGeometry();
+        if (_layerOffsetDraft is null)
+        {
+            return;   // géométrie changée : l'ajustement en cours a été abandonné
+        }
         double size = geometry.Size;
         bool scale = tag.StartsWith('S');
         int pixels = !scale && tag.Length > 1 && int.TryParse(tag.AsSpan(1), out int n) ? n : 1;
