@@ -139,8 +139,9 @@ namespace Logiciel_Assistant_LOL.Services
             _factory = new Factory1();
             Adapter1? chosenAdapter = null;
             Output? chosenOutput = null;
+            bool primaryFound = false;
             // Sur les machines multi-GPU, la sortie principale n'est pas forcément dans l'adaptateur par défaut.
-            for (int adapterIndex = 0; adapterIndex < _factory.GetAdapterCount1() && chosenOutput == null; adapterIndex++)
+            for (int adapterIndex = 0; adapterIndex < _factory.GetAdapterCount1() && !primaryFound; adapterIndex++)
             {
                 var adapter = _factory.GetAdapter1(adapterIndex);
                 for (int outputIndex = 0; outputIndex < adapter.GetOutputCount(); outputIndex++)
@@ -154,7 +155,7 @@ namespace Logiciel_Assistant_LOL.Services
                         if (chosenAdapter != adapter) chosenAdapter?.Dispose();
                         chosenAdapter = adapter;
                         chosenOutput = output;
-                        if (isPrimary) break;
+                        if (isPrimary) { primaryFound = true; break; }
                     }
                     else
                     {
