@@ -85,6 +85,7 @@ public class SupabaseAuthService
             if (latest.ExpiresAt - DateTimeOffset.UtcNow > RefreshMargin) return latest.AccessToken;
 
             var (status, body) = await PostTokenAsync("refresh_token", new { refresh_token = latest.RefreshToken });
+            if (!ReferenceEquals(_session, latest)) return _session?.AccessToken;   // déconnexion ou reconnexion entre-temps
             if (status is >= 200 and < 300 && ParseSession(body) is { } fresh)
             {
                 SetSession(fresh, raise: false);
