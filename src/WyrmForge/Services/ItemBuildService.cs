@@ -126,7 +126,12 @@ public static class ItemBuildService
             _builds = JsonSerializer.Deserialize<List<ItemBuild>>(File.ReadAllText(_filePath)) ?? new();
             NormalizeAllIconUrls();
         }
-        catch { _builds = new(); }
+        catch
+        {
+            _builds = new();
+            // Keep the unreadable file aside so the next Save does not destroy it.
+            try { File.Copy(_filePath, _filePath + ".bak", true); } catch { }
+        }
     }
 
     public static void Save()
