@@ -199,7 +199,8 @@ namespace Logiciel_Assistant_LOL.Views
             string campKey = btn.Tag?.ToString() ?? "";
             if (!_campPositions.TryGetValue(campKey, out var pos)) return;
             var el = _currentPath.Elements.FirstOrDefault(el => el.Label == campKey && el.Type == PathElementType.Camp);
-            if (el != null) el.HasSmite = !el.HasSmite;
+            if (el != null && el.Order < 0) el.Order = _campOrderCounter++;
+            else if (el != null) el.HasSmite = !el.HasSmite;
             else
             {
                 var newEl = new PathElement { Type = PathElementType.Camp, Label = campKey, X = pos.x, Y = pos.y, Order = _campOrderCounter++, HasSmite = false };
