@@ -130,6 +130,7 @@ public partial class TodoTab : UserControl
                 var box = new TextBox
                 {
                     Text = tes.Text,
+                    Tag = tes.IsChecked,
                     Margin = new Thickness(0, 0, 0, 6),
                     Style = (Style)FindResource(typeof(TextBox))
                 };
@@ -207,7 +208,7 @@ public partial class TodoTab : UserControl
 
         var items = _itemBoxes
             .Where(b => !string.IsNullOrWhiteSpace(b.Text))
-            .Select(b => new TodoItem { Text = b.Text.Trim() })
+            .Select(b => new TodoItem { Text = b.Text.Trim(), IsChecked = b.Tag is true })
             .ToList();
 
         if (_editingListId.HasValue)
