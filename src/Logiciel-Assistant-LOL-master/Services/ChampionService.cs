@@ -57,6 +57,16 @@ public static class ChampionService
         }
         catch (Exception)
         {
+            // Offline or download failed: fall back to the last cached list
+            try
+            {
+                if (_champions.Count == 0 && File.Exists(_cacheFilePath))
+                {
+                    var cachedList = JsonSerializer.Deserialize<List<ChampionData>>(await File.ReadAllTextAsync(_cacheFilePath));
+                    if (cachedList != null && cachedList.Count > 0) _champions = cachedList;
+                }
+            }
+            catch { }
         }
     }
 
