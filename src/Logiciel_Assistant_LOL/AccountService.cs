@@ -40,7 +40,11 @@ namespace Logiciel_Assistant_LOL.Services
                 var json = File.ReadAllText(StorePath);
                 _accounts = JsonSerializer.Deserialize<List<KnownAccount>>(json) ?? new List<KnownAccount>();
             }
-            catch { _accounts = new List<KnownAccount>(); }
+            catch
+            {
+                _accounts = new List<KnownAccount>();
+                try { File.Copy(StorePath, StorePath + ".bak", true); } catch { }
+            }
         }
 
         private static void Save()
