@@ -35,7 +35,11 @@ public static class SearchHistoryService
                 return;
             _entries = JsonSerializer.Deserialize<List<string>>(File.ReadAllText(StorePath)) ?? [];
         }
-        catch { _entries = []; }
+        catch
+        {
+            _entries = [];
+            try { File.Copy(StorePath, StorePath + ".bak", true); } catch { }
+        }
     }
 
     private static void Save()
