@@ -114,6 +114,13 @@ public class HomeTests : IDisposable
         TrackedAccountService.Remove("puuid-2");
         TrackedAccountService.ReloadFromDisk();
         Assert.Equal("PUUID-1", Assert.Single(TrackedAccountService.All).RealPuuid);
+
+        // An unreadable file is kept aside before the next save replaces it.
+        var file = Path.Combine(_dir, "tracked-accounts.json");
+        File.WriteAllText(file, "{ not json");
+        TrackedAccountService.ReloadFromDisk();
+        TrackedAccountService.AddOrUpdate(new TrackedAccount { RealPuuid = "PUUID-3" });
+        Assert.Equal("{ not json", File.ReadAllText(file + ".bak"));
     }
 
     [Fact]

@@ -35,6 +35,13 @@ public class MatchUpTests
             Assert.Equal((kept.Id, "Top lane"), (back.Id, back.Name));
             Assert.Equal(("TOP", 20), (back.Allies[0].Role, back.Allies[0].Level));
             Assert.Equal((null, 18), (back.Enemies[0].Role, back.Enemies[0].Level));
+
+            // An unreadable file is kept aside before the next save replaces it.
+            var file = Directory.GetFiles(dir, "matchups.json", SearchOption.AllDirectories).Single();
+            File.WriteAllText(file, "{ not json");
+            MatchUpService.Load();
+            Assert.Empty(MatchUpService.MatchUps);
+            Assert.Equal("{ not json", File.ReadAllText(Path.ChangeExtension(file, ".corrupt.json")));
         });
     }
 

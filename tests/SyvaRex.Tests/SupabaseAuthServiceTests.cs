@@ -135,6 +135,19 @@ public class SupabaseAuthServiceTests : IDisposable
         Assert.False(NewService().IsLoggedIn);
     }
 
+    [Fact]
+    public async Task SignOutWhileATokenRefreshIsInFlightStaysSignedOut()
+    {
+        var auth = await SignedInAsync(expiresIn: 30);
+        _server.Next(HttpStatusCode.OK, Tokens("a2", 3600));
+        _server.Next(HttpStatusCode.NoContent, "");
+        _server.InFlight = auth.SignOutAsync;
+
+        Assert.Null(await auth.GetValidAccessTokenAsync());
+        Assert.False(auth.IsLoggedIn);
+        Assert.False(NewService().IsLoggedIn);
+    }
+
     [Theory]
     [InlineData(1, "", "", "j1")]
     [InlineData(0, "2026-03-09", "j1", "j0")]   // montré la veille en j1 : le jour même reste à montrer
@@ -154,6 +167,9 @@ public class SupabaseAuthServiceTests : IDisposable
         public List<(HttpRequestMessage Request, string Body)> Requests { get; } = new();
         public bool Fail { get; set; }
 
+        /// <summary>Lancé une fois pendant une requête, avant que sa réponse ne revienne.</summary>
+        public Func<Task>? InFlight { get; set; }
+
         public void Next(HttpStatusCode status, string body) => _answers.Enqueue((status, body));
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
@@ -161,6 +177,7 @@ public class SupabaseAuthServiceTests : IDisposable
             Requests.Add((request, request.Content == null ? "" : await request.Content.ReadAsStringAsync(ct)));
             if (Fail) throw new HttpRequestException("offline");
             var (status, body) = _answers.Dequeue();
+            if (InFlight is { } inFlight) { InFlight = null; await inFlight(); }
             return new HttpResponseMessage(status) { Content = new StringContent(body) };
         }
     }

@@ -34,6 +34,13 @@ public class TodoTests
             TodoService.Load();
             Assert.Null(TodoService.ActiveList);
             Assert.Equal("Laning", Assert.Single(TodoService.Lists).Title);
+
+            // An unreadable file is kept aside before the next save replaces it.
+            var file = Directory.GetFiles(dir, "todolists.json", SearchOption.AllDirectories).Single();
+            File.WriteAllText(file, "{ not json");
+            TodoService.Load();
+            TodoService.Add(new TodoList { Title = "After" });
+            Assert.Equal("{ not json", File.ReadAllText(file + ".bak"));
         });
     }
 }
