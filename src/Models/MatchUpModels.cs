@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Logiciel_Assistant_LOL.Models;
 
-/// <summary>Rôles et strip de niveaux d’une card (F7).</summary>
+/// <summary>Rôles et strip de niveaux d’une card.</summary>
 public static class MatchUpRoles
 {
     public const int MinLevel = 1;
@@ -41,7 +41,7 @@ public class MatchUpChampion
 {
     public Guid? BuildId { get; set; }      // référence Mes builds (null si champion libre)
     public ItemBuild? TempBuild { get; set; } // build temporaire
-    public string? Role { get; set; }       // TOP/JUNGLE/MID/ADC/SUPPORT (F7) ; null = rôle non géré
+    public string? Role { get; set; }       // TOP/JUNGLE/MID/ADC/SUPPORT ; null = rôle non géré
     public string Name { get; set; } = "";
     public string IconUrl { get; set; } = "";
     public Dictionary<string, double> BaseStats { get; set; } = new();

@@ -31,7 +31,7 @@ public class ItemBuildSyncService
     private Task? _syncEnVol;
     private readonly object _syncLock = new();
 
-    // T20.3 — throttle de l'anti-oubli au champ select : dernière synchro à
+    // Throttle de l'anti-oubli au champ select : dernière synchro à
     // l'échelle de l'appli. MinValue = jamais synchronisé.
     private DateTime _lastSyncUtc = DateTime.MinValue;
 
@@ -68,7 +68,7 @@ public class ItemBuildSyncService
         await LoadAndMergeAsync();  // puis fusion bidirectionnelle
     }
 
-    /// <summary>T20.3 — anti-oubli au "champ select" : resynchronise (GET
+    /// <summary>Anti-oubli au "champ select" : resynchronise (GET
     /// bidirectionnel + push pending) si la dernière synchro date d'au moins
     /// <see cref="ChampSelectSyncInterval"/> ; no-op sinon.</summary>
     public async Task<bool> SyncOnChampSelectAsync()
@@ -224,7 +224,7 @@ public class ItemBuildSyncService
             var resp = await _http.SendAsync(req);
             if (!resp.IsSuccessStatusCode) return false;
 
-            // return=representation : updated_at réel → repère de fusion (T20.2).
+            // return=representation : updated_at réel → repère de fusion.
             build.RemoteUpdatedAt = JunglePathSyncService.ReadUpdatedAt(await resp.Content.ReadAsStringAsync());
             return true;
         }

@@ -6,7 +6,7 @@ namespace Logiciel_Assistant_LOL.Services
     /// <summary>
     /// Journal des mises à jour : %AppData%\WyrmForge\update.log, rotation simple à 256 Ko
     /// (vers update.old.log). Doit suffire à diagnostiquer un échec de mise à jour en relisant
-    /// le fichier, sans les logs de l'application (PRD 05 §3).
+    /// le fichier, sans les logs de l'application.
     /// </summary>
     internal static class UpdateLog
     {

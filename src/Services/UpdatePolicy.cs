@@ -5,7 +5,6 @@ namespace Logiciel_Assistant_LOL.Services
 {
     /// <summary>
     /// Cadence des vérifications de mise à jour.
-    /// Détail et mesures : docs/logiciel/05-mise-a-jour.md §3.
     /// </summary>
     public sealed record UpdateTimings(TimeSpan Periodic, TimeSpan LockFallback, TimeSpan BusyRecheck)
     {
@@ -29,7 +28,6 @@ namespace Logiciel_Assistant_LOL.Services
     /// <summary>
     /// Décisions pures des mises à jour : activation des cadences, délai retour au calme,
     /// occupé, message différé. Sans Velopack ni WPF, pour pouvoir les tester.
-    /// Détail : docs/logiciel/05-mise-a-jour.md.
     /// </summary>
     public static class UpdatePolicy
     {
@@ -42,14 +40,14 @@ namespace Logiciel_Assistant_LOL.Services
 
         /// <summary>
         /// Un <c>League of Legends.exe</c> en cours empêche Velopack d'écrire dans le dossier :
-        /// rien n'est téléchargé ni installé maintenant, l'auto-apply est interdit (ARC-01), la
+        /// rien n'est téléchargé ni installé maintenant, l'auto-apply est interdit, la
         /// version déjà téléchargée attend la vérification de fond, après la partie.
         /// </summary>
         public static bool ShouldInstallAtStartup(bool gameProcessRunning) => !gameProcessRunning;
 
         /// <summary>
         /// Quand relancer une vérification selon le résultat. Null = pas de relance prévue
-        /// (NotInstalled : INV-04).
+        /// (NotInstalled).
         /// </summary>
         public static TimeSpan? NextCheckDelay(UpdateCheckOutcome outcome, UpdateTimings? timings = null)
         {
@@ -82,8 +80,7 @@ namespace Logiciel_Assistant_LOL.Services
         /// Paliers de retour au calme pour le verrou Velopack : trois essais, 2 s, puis 2 s,
         /// puis 2 s.
         /// Renvoie le résultat de l'opération au premier essai qui passe ;
-        /// après le dernier palier, relève l'exception de ce dernier essai (repli périodique,
-        /// PRD 05 §3.a).
+        /// après le dernier palier, relève l'exception de ce dernier essai (repli périodique).
         /// </summary>
         public static readonly TimeSpan[] LockRetryDelays =
         {

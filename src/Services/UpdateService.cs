@@ -16,7 +16,7 @@ namespace Logiciel_Assistant_LOL.Services
         public const string FeedUrl = "https://updates.example/storage/v1/object/public/downloads/velopack";
         private static DispatcherTimer? _timer;
 
-        // Vérification de fond (arrière-plan, docs/logiciel/05-mise-a-jour.md §3) :
+        // Vérification de fond (arrière-plan) :
         // Ready = téléchargé, version mémorisée.
         // _promptedVersion mémorise la version pour laquelle le message d'utilisateur a déjà
         // été affiché.
@@ -108,7 +108,7 @@ namespace Logiciel_Assistant_LOL.Services
         }
 
         /// <summary>
-        /// Lance les vérifications de fond (INV-01). <paramref name="isBusy"/> = l'état occupé ;
+        /// Lance les vérifications de fond. <paramref name="isBusy"/> = l'état occupé ;
         /// <paramref name="confirmRestart"/> = une boîte Oui/Non sur le thread UI.
         /// </summary>
         public static void StartBackgroundChecks(UpdateCheckOutcome startupOutcome, Func<bool> isBusy, Func<string, bool> confirmRestart)
@@ -274,8 +274,7 @@ namespace Logiciel_Assistant_LOL.Services
         }
 
         /// <summary>
-        /// Téléchargement avec les paliers de retour au calme sur le verrou occupé
-        /// (INV-07, PRD 05 §3.a).
+        /// Téléchargement avec les paliers de retour au calme sur le verrou occupé.
         /// </summary>
         private static Task DownloadWithLockRetriesAsync(UpdateManager mgr, UpdateInfo updates, string step, Action<int>? progress) =>
             UpdatePolicy.RetryOnLockAsync(
