@@ -301,7 +301,7 @@ namespace Logiciel_Assistant_LOL.Services
             var permis = UpdatePolicy.ShouldInstallAtStartup(IsGameProcessRunning());
             if (!permis)
             {
-                UpdateLog.Write("lancement", $"{UpdatePolicy.GameProcessName}.exe en cours — auto-apply Vélopack désactivé (une version déjà téléchargée ne sera pas installée maintenant)");
+                UpdateLog.Write("lancement", $"{UpdatePolicy.GameProcessName}.exe en cours — auto-apply Velopack désactivé (une version déjà téléchargée ne sera pas installée maintenant)");
             }
             return permis;
         }
