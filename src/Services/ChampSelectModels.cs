@@ -182,9 +182,9 @@ public static class ChampionAdviceService
 
         foreach (var p in picked)
         {
-            var damage = ChampionClassifier.Classify(p.ChampionName);
+            var profile = ChampionClassifier.Classify(p.ChampionName);
 
-            switch (damage.Damage)
+            switch (profile.Damage)
             {
                 case DamageClass.Ad: comp.Ad++; break;
                 case DamageClass.Ap: comp.Ap++; break;
@@ -193,13 +193,13 @@ public static class ChampionAdviceService
                 default: comp.UnknownDamage++; break;
             }
 
-            if (damage.IsFrontline) comp.Frontline++;
-            if (damage.HasCc == true) comp.Cc++;
-            if (damage.HasHeal == true) comp.Heal++;
-            if (damage.HasEngage == true) comp.Engage++;
+            if (profile.IsFrontline) comp.Frontline++;
+            if (profile.HasCc == true) comp.Cc++;
+            if (profile.HasHeal == true) comp.Heal++;
+            if (profile.HasEngage == true) comp.Engage++;
 
             // Aucun trait identifié : le champion rend les besoins CC/engage incertains.
-            if (damage.HasCc == null && damage.HasHeal == null && damage.HasEngage == null && damage.IsInvisible == null)
+            if (profile.HasCc == null && profile.HasHeal == null && profile.HasEngage == null && profile.IsInvisible == null)
             {
                 comp.UnknownTraitChamps++;
             }

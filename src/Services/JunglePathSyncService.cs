@@ -318,8 +318,8 @@ public class JunglePathSyncService
             if (doc.RootElement.ValueKind != JsonValueKind.Array) return null;
             var list = new List<JunglePath>();
             foreach (var el in doc.RootElement.EnumerateArray())
-                if (TryRowToModel(el, userId, out var p) is { } path) list.Add(path);
-                else { skipped++; Logger.Log("Réseau", $"Chemin distant ignoré ({p}).", consoleToo: false); }
+                if (TryRowToModel(el, userId, out var why) is { } path) list.Add(path);
+                else { skipped++; Logger.Log("Réseau", $"Chemin distant ignoré ({why}).", consoleToo: false); }
             return list;
         }
         catch { return null; }

@@ -57,9 +57,9 @@ public static partial class MinimapGeometryService
         bool flip = false;
         double globalScale = 0;
 
-        foreach (string collar in lines)
+        foreach (string raw in lines)
         {
-            string ligne = collar.Trim();
+            string ligne = raw.Trim();
             if (ligne.Length == 0 || ligne.StartsWith(';') || ligne.StartsWith('#'))
                 continue;
 
@@ -184,8 +184,8 @@ public static partial class MinimapGeometryService
             (int)Math.Round(screenWidth * dpiScale),
             (int)Math.Round(screenHeight * dpiScale),
             hud.MinimapScale);
-        if (side is not int productSide) return null;
-        return Anchored(productSide / dpiScale, screenWidth, screenHeight, hud.FlipMiniMap, true);
+        if (side is not int sidePx) return null;
+        return Anchored(sidePx / dpiScale, screenWidth, screenHeight, hud.FlipMiniMap, true);
     }
 
     internal static SizeLawVerdict CompareConfirmed(MinimapGeometry? loi, double frameSideDip, double dpiScale)

@@ -107,9 +107,9 @@ namespace Logiciel_Assistant_LOL.Services
             List<string> matchIds = new List<string>();
             if (result.Value.TryGetProperty("matches", out JsonElement matchesArr))
             {
-                foreach (JsonElement arr in matchesArr.EnumerateArray())
+                foreach (JsonElement matchEl in matchesArr.EnumerateArray())
                 {
-                    if (arr.TryGetProperty("matchId", out JsonElement idEl))
+                    if (matchEl.TryGetProperty("matchId", out JsonElement idEl))
                     {
                         string? id = idEl.GetString();
                         if (id is { Length: > 0 })

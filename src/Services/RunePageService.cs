@@ -139,9 +139,9 @@ namespace Logiciel_Assistant_LOL.Services
                 return RunePageOutcome.NothingToApply;
             }
 
-            var (page, lineale) = Resolve(champion);
+            var (page, outcome) = Resolve(champion);
             if (page is null)
-                return lineale;
+                return outcome;
 
             var pages = await Lcu.GetPagesAsync();
             trace.SetPages(pages);
@@ -225,16 +225,16 @@ namespace Logiciel_Assistant_LOL.Services
         /// </summary>
         public static async Task RecheckPagesAfterChampSelectAsync()
         {
-            var brouillon = _pagesAtApply;
+            var avant = _pagesAtApply;
             _pagesAtApply = null;
-            if (brouillon is null)
+            if (avant is null)
                 return;
 
             try
             {
                 var apres = await Lcu.GetPagesAsync();
                 LogWriter("relecture des pages en fin de champion select (diagnostic, aucune écriture) — "
-                    + (DescribePageChanges(brouillon, apres) ?? "pages inchangées"));
+                    + (DescribePageChanges(avant, apres) ?? "pages inchangées"));
             }
             catch (Exception ex)
             {

@@ -342,7 +342,7 @@ public static class SettingsService
         _settings.MinimapStructurePositions.TryGetValue(key, out var points) ? points : null;
 
     public static void MergeMinimapStructurePositions(string key,
-        IReadOnlyDictionary<string, (double X, double Y, double SigmaX)> measured, DateTime when)
+        IReadOnlyDictionary<string, (double X, double Y, double Score)> measured, DateTime when)
     {
         if (Settings.MergeStructurePositions(_settings, key, measured, when))
             Save();

@@ -214,15 +214,15 @@ public static class SpellBarDetector
             xs[k] = best;
         }
 
-        var q = (xs[3] - xs[0]) / 3d;
+        var measuredPitch = (xs[3] - xs[0]) / 3d;
 
-        var passiveFound = FindPassive(b, xs[0] + s / 2d, ph.Y + s / 2d, q);
+        var passiveFound = FindPassive(b, xs[0] + s / 2d, ph.Y + s / 2d, measuredPitch);
         if (passiveFound is not { } pp)
         {
             return null;
         }
 
-        var underSide = Math.Min(bestScore, pp.Score);
+        var barScore = Math.Min(bestScore, pp.Score);
         var qSlot = Slot(xs[0], ph.Y, s);
         var pitch2 = (xs[3] - xs[0]) / 3d;
 
@@ -233,7 +233,7 @@ public static class SpellBarDetector
             Slot(xs[1], ph.Y, s),
             Slot(xs[2], ph.Y, s),
             Slot(xs[3], ph.Y, s),
-            underSide);
+            barScore);
     }
 
     /// <summary>The passive cell up and left of Q: the best-scoring square of about its predicted side within
@@ -254,10 +254,10 @@ public static class SpellBarDetector
             {
                 for (var x = ox - 2; x <= ox + 2; x++)
                 {
-                    var want = b.Square(x, y, s);
-                    if (found is not { } best || want > best.Score)
+                    var squareScore = b.Square(x, y, s);
+                    if (found is not { } best || squareScore > best.Score)
                     {
-                        found = (x, y, s, want);
+                        found = (x, y, s, squareScore);
                     }
                 }
             }

@@ -91,10 +91,10 @@ namespace Logiciel_Assistant_LOL.Services
                 double  bestConfidence  = 0;
                 OpenCvSharp.Point bestLocation = default;
 
-                foreach (int iciconSize in new int[] { 130, 135, 140, 145, 150 })
+                foreach (int iconSize in new int[] { 130, 135, 140, 145, 150 })
                 {
                     var resizedIcon = new Mat();
-                    Cv2.Resize(template, resizedIcon, new OpenCvSharp.Size(iciconSize, iciconSize));
+                    Cv2.Resize(template, resizedIcon, new OpenCvSharp.Size(iconSize, iconSize));
 
                     using var result = new Mat();
                     Cv2.MatchTemplate(bottomHalf, resizedIcon, result, TemplateMatchModes.CCoeffNormed);

@@ -561,12 +561,12 @@ namespace Logiciel_Assistant_LOL.Views
         {
             CosmeticsBar.Children.Clear();
 
-            var banner   = list.FirstOrDefault(c => c.CosmeticType == "avatar");
-            var emblem   = list.FirstOrDefault(c => c.CosmeticType == "avatar_frame");
-            var decors   = list.Where(c => c.CosmeticType == "badge").ToList();
+            var avatar   = list.FirstOrDefault(c => c.CosmeticType == "avatar");
+            var frame    = list.FirstOrDefault(c => c.CosmeticType == "avatar_frame");
+            var badges   = list.Where(c => c.CosmeticType == "badge").ToList();
 
-            var bannerImgUrl = banner?.Cosmetic?.ImageUrl;
-            if (banner != null && !string.IsNullOrEmpty(bannerImgUrl))
+            var avatarImgUrl = avatar?.Cosmetic?.ImageUrl;
+            if (avatar != null && !string.IsNullOrEmpty(avatarImgUrl))
             {
                 var grid = new Grid
                 {
@@ -591,24 +591,24 @@ namespace Logiciel_Assistant_LOL.Views
 
                 grid.Children.Add(badge);
                 grid.Children.Add(image);
-                CosmeticImageLoader.Load(image, badge, bannerImgUrl);
+                CosmeticImageLoader.Load(image, badge, avatarImgUrl);
 
                 // Equipped frame, drawn over the avatar. Skipped when none is equipped.
-                var emblemImgUrl = emblem?.Cosmetic?.ImageUrl;
-                if (emblem != null && !string.IsNullOrEmpty(emblemImgUrl))
+                var frameImgUrl = frame?.Cosmetic?.ImageUrl;
+                if (frame != null && !string.IsNullOrEmpty(frameImgUrl))
                 {
-                    var emblemImage = new Image
+                    var frameImage = new Image
                     {
                         Stretch = System.Windows.Media.Stretch.UniformToFill,
                     };
-                    grid.Children.Add(emblemImage);
-                    CosmeticImageLoader.Load(emblemImage, new Border(), emblemImgUrl);
+                    grid.Children.Add(frameImage);
+                    CosmeticImageLoader.Load(frameImage, new Border(), frameImgUrl);
                 }
 
                 CosmeticsBar.Children.Add(grid);
             }
 
-            foreach (var g in decors)
+            foreach (var g in badges)
             {
                 var chip = new Border
                 {

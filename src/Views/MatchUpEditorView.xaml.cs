@@ -606,12 +606,12 @@ namespace Logiciel_Assistant_LOL.Views
             // Tableau comparatif numerique pour les stats d'objets
             var comparisonPanel = new StackPanel { Margin = new Thickness(0, 0, 0, 4) };
             // Header row with champion names
-            var allyGrid = new Grid { Margin = new Thickness(0, 0, 0, 8) };
-            allyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            allyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(160) });
-            allyGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            var comparisonTable = new Grid { Margin = new Thickness(0, 0, 0, 8) };
+            comparisonTable.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            comparisonTable.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(160) });
+            comparisonTable.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             int compRow = 0;
-            allyGrid.RowDefinitions.Add(new RowDefinition());
+            comparisonTable.RowDefinitions.Add(new RowDefinition());
             var allyNames = string.Join(" + ", _currentMatchUp.Allies.Select(a => a.Name));
             var enemyNames = string.Join(" + ", _currentMatchUp.Enemies.Select(e => e.Name));
             var allyHeader = new TextBlock { Text = allyNames, Foreground = new SolidColorBrush(Color.FromRgb(76, 175, 80)), FontWeight = FontWeights.Bold, FontSize = 12, TextAlignment = TextAlignment.Center };
@@ -620,9 +620,9 @@ namespace Logiciel_Assistant_LOL.Views
             Grid.SetColumn(allyHeader, 0); Grid.SetRow(allyHeader, 0);
             Grid.SetColumn(statHeader, 1); Grid.SetRow(statHeader, 0);
             Grid.SetColumn(enemyHeader, 2); Grid.SetRow(enemyHeader, 0);
-            allyGrid.Children.Add(allyHeader);
-            allyGrid.Children.Add(statHeader);
-            allyGrid.Children.Add(enemyHeader);
+            comparisonTable.Children.Add(allyHeader);
+            comparisonTable.Children.Add(statHeader);
+            comparisonTable.Children.Add(enemyHeader);
             compRow++;
 
             // Item stats
@@ -633,12 +633,12 @@ namespace Logiciel_Assistant_LOL.Views
                 double allyVal = _currentMatchUp.Allies.Sum(a => GetItemStat(a, itemKey));
                 double enemyVal = _currentMatchUp.Enemies.Sum(e => GetItemStat(e, itemKey));
                 if (allyVal == 0 && enemyVal == 0) continue;
-                allyGrid.RowDefinitions.Add(new RowDefinition());
+                comparisonTable.RowDefinitions.Add(new RowDefinition());
                 var rowBg = compRow % 2 == 0 ? Color.FromArgb(30, 255, 255, 255) : Color.FromArgb(0, 0, 0, 0);
                 var rowPanel = new Border { Background = new SolidColorBrush(rowBg), Margin = new Thickness(0, 1, 0, 1) };
                 Grid.SetColumnSpan(rowPanel, 3);
                 Grid.SetRow(rowPanel, compRow);
-                allyGrid.Children.Add(rowPanel);
+                comparisonTable.Children.Add(rowPanel);
                 var allyColor = allyVal >= enemyVal ? Color.FromRgb(76, 175, 80) : Color.FromRgb(229, 57, 53);
                 var enemyColor = enemyVal >= allyVal ? Color.FromRgb(76, 175, 80) : Color.FromRgb(229, 57, 53);
                 var allyText = new TextBlock { Text = string.Format(I18n.Loc.I.Culture, "{0:F1}", allyVal), Foreground = new SolidColorBrush(allyColor), FontSize = 12, FontWeight = FontWeights.Bold, TextAlignment = TextAlignment.Center, Padding = new Thickness(4, 3, 4, 3) };
@@ -651,14 +651,14 @@ namespace Logiciel_Assistant_LOL.Views
                 Grid.SetColumn(allyText, 0);  Grid.SetRow(allyText, compRow);
                 Grid.SetColumn(statText, 1);  Grid.SetRow(statText, compRow);
                 Grid.SetColumn(enemyText, 2); Grid.SetRow(enemyText, compRow);
-                allyGrid.Children.Add(allyText);
-                allyGrid.Children.Add(statText);
-                allyGrid.Children.Add(enemyText);
+                comparisonTable.Children.Add(allyText);
+                comparisonTable.Children.Add(statText);
+                comparisonTable.Children.Add(enemyText);
                 compRow++;
             }
 
             ResultsPanel.Children.Add(comparisonPanel);
-            ResultsPanel.Children.Add(allyGrid);
+            ResultsPanel.Children.Add(comparisonTable);
         }
 
         private static void AddStatBar(Panel target, string label, double allyVal, double enemyVal)

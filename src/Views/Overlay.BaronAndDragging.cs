@@ -44,17 +44,17 @@ namespace Logiciel_Assistant_LOL.Views
                 _baronChampionsBuilt = false;
             }
             
-            double elapsed = _baronState.TimeLeft(gameTime);
+            double buffTimeLeft = _baronState.TimeLeft(gameTime);
             
-            if (elapsed > 0)
+            if (buffTimeLeft > 0)
             {
                 BaronNormalPanel.Visibility = Visibility.Collapsed;
                 BaronActivePanel.Visibility = Visibility.Visible;
                 
-                int mins = (int)elapsed / 60;
-                int secs = (int)elapsed % 60;
+                int mins = (int)buffTimeLeft / 60;
+                int secs = (int)buffTimeLeft % 60;
                 BaronBuffTimer.Text = $"{mins}:{secs:D2}";
-                BaronBuffTimer.Foreground = elapsed < 30 
+                BaronBuffTimer.Foreground = buffTimeLeft < 30 
                     ? new SolidColorBrush(Colors.Red) 
                     : new SolidColorBrush(Color.FromRgb(139, 77, 168));
                 

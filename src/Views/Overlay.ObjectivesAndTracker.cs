@@ -210,10 +210,10 @@ namespace Logiciel_Assistant_LOL.Views
             int totalKills = orderCount + chaosCount;
             double gameTime = LiveGameService.GetGameTime();
 
-            bool condition1 = totalKills > 0 && totalKills % 3 == 0;
-            bool condition2 = gameTime >= 470.0;
+            bool wholeWaveKilled = totalKills > 0 && totalKills % 3 == 0;
+            bool lateEnough = gameTime >= 470.0;
 
-            if (!condition1 && !condition2) return;
+            if (!wholeWaveKilled && !lateEnough) return;
 
             if (orderCount > 0)
             {

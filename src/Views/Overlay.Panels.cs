@@ -93,7 +93,7 @@ namespace Logiciel_Assistant_LOL.Views
             StatsItemsPanel.Visibility = Visibility.Visible;
             StatsItemsPanel.Children.Clear();
 
-            double refreshMin = gameTime / ComebackRefreshSeconds;
+            double gameMinutes = gameTime / ComebackRefreshSeconds;
             int myCs = 0, myVision = 0, myKills = 0, myDeaths = 0, myAssists = 0;
             int enemyCs = 0, enemyVision = 0, enemyKills = 0, enemyDeaths = 0, enemyAssists = 0, enemyLevel = 0;
 
@@ -153,12 +153,12 @@ namespace Logiciel_Assistant_LOL.Views
             }
             if (cfg.ShowCSPerMin)
             {
-                double myCsM = refreshMin > 0 ? (double)myCs / refreshMin : 0;
+                double myCsM = gameMinutes > 0 ? (double)myCs / gameMinutes : 0;
                 string csmTxt = string.Format(I18n.Loc.I.Culture, "{0:F1}", myCsM);
                 Color? csmColor = null;
                 if (cfg.CompareWithEnemy)
                 {
-                    double enCsM = refreshMin > 0 ? (double)enemyCs / refreshMin : 0;
+                    double enCsM = gameMinutes > 0 ? (double)enemyCs / gameMinutes : 0;
                     csmTxt += string.Format(I18n.Loc.I.Culture, " | {0:F1}", enCsM);
                     csmColor = StatColor(myCsM - enCsM, 0.3);
                 }
@@ -168,12 +168,12 @@ namespace Logiciel_Assistant_LOL.Views
             {
                 var goldDiff = LiveGameService.GetGoldDiff();
                 double allyGold = goldDiff?.MyLane?.AllyGold ?? stats.CurrentGold;
-                double myGpm = refreshMin > 0 ? allyGold / refreshMin : 0;
+                double myGpm = gameMinutes > 0 ? allyGold / gameMinutes : 0;
                 string gpmTxt = string.Format(I18n.Loc.I.Culture, "{0:F0}", myGpm);
                 Color? gpmColor = null;
                 if (cfg.CompareWithEnemy && goldDiff?.MyLane != null)
                 {
-                    double enemyGpm = refreshMin > 0 ? goldDiff.MyLane.EnemyGold / refreshMin : 0;
+                    double enemyGpm = gameMinutes > 0 ? goldDiff.MyLane.EnemyGold / gameMinutes : 0;
                     gpmTxt += string.Format(I18n.Loc.I.Culture, " | {0:F0}", enemyGpm);
                     gpmColor = StatColor(myGpm - enemyGpm, 15);
                 }

@@ -88,9 +88,9 @@ namespace Logiciel_Assistant_LOL.Views
             // de CETTE fenêtre (overlay ou test) au moment de la capture.
             var zone = MinimapArea();
             double dpiScale = _hwndSource?.CompositionTarget?.TransformToDevice.M22 ?? 1.0;
-            double zPx = Math.Round(zone.Width * dpiScale), rPx = Math.Round(zone.Height * dpiScale);
+            double widthPx = Math.Round(zone.Width * dpiScale), heightPx = Math.Round(zone.Height * dpiScale);
             string key = string.Create(CultureInfo.InvariantCulture,
-                $"{zPx}x{rPx}@{zone.Left:F0},{zone.Top:F0}|gs{_spellGlobalScale?.ToString("F4", CultureInfo.InvariantCulture) ?? "?"}");
+                $"{widthPx}x{heightPx}@{zone.Left:F0},{zone.Top:F0}|gs{_spellGlobalScale?.ToString("F4", CultureInfo.InvariantCulture) ?? "?"}");
 
             if (key != _spellBarKey)
             {
@@ -98,7 +98,7 @@ namespace Logiciel_Assistant_LOL.Views
                 _spellBarAttempts = 0;
                 _spellBarConfirmed = false;
                 _spellBarNextAttempt = DateTime.MinValue;
-                _spellBarProven = _spellGlobalScale is not null && SpellBarLaw.IsProven(zPx, rPx);
+                _spellBarProven = _spellGlobalScale is not null && SpellBarLaw.IsProven(widthPx, heightPx);
                 // Appliquée tout de suite (contexte prouvé) : plus de bloc le temps de la détection.
                 _spellBar = _spellBarProven
                     ? Offset(SpellBarLaw.Compute(zone.Width, zone.Height, _spellGlobalScale!.Value), zone.Left, zone.Top)

@@ -822,13 +822,13 @@ namespace Logiciel_Assistant_LOL.Views
 
                 // Pré-charger les images
                 var bitmaps = new Dictionary<string, System.Windows.Media.Imaging.BitmapImage?>(StringComparer.OrdinalIgnoreCase);
-                foreach (var (slot, url2) in urlMap)
+                foreach (var (slot, imageUrl) in urlMap)
                 {
                     try
                     {
                         var bmp = new System.Windows.Media.Imaging.BitmapImage();
                         bmp.BeginInit();
-                        bmp.UriSource = new Uri(url2);
+                        bmp.UriSource = new Uri(imageUrl);
                         bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                         bmp.CreateOptions = System.Windows.Media.Imaging.BitmapCreateOptions.None;
                         bmp.EndInit();

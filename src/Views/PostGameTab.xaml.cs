@@ -421,10 +421,10 @@ namespace Logiciel_Assistant_LOL.Views
             var team1 = players.Where(p => p.TeamId == "100").ToList();
             var team2 = players.Where(p => p.TeamId == "200").ToList();
 
-            var T2 = Loc.I.T.Analysis.PostGame;
-            mainPanel.Children.Add(BuildTeamSection(T2.Team1, team1, localPlayer, Color.FromRgb(0x4C, 0xAF, 0x50)));
+            var T = Loc.I.T.Analysis.PostGame;
+            mainPanel.Children.Add(BuildTeamSection(T.Team1, team1, localPlayer, Color.FromRgb(0x4C, 0xAF, 0x50)));
             mainPanel.Children.Add(new Border { Height = 8 });
-            mainPanel.Children.Add(BuildTeamSection(T2.Team2, team2, localPlayer, Color.FromRgb(0xE5, 0x39, 0x35)));
+            mainPanel.Children.Add(BuildTeamSection(T.Team2, team2, localPlayer, Color.FromRgb(0xE5, 0x39, 0x35)));
 
             return new Border
             {

@@ -95,16 +95,16 @@ public partial class TodoTab : UserControl
             return;
         }
 
-        foreach (var tes in list.Items)
+        foreach (var item in list.Items)
         {
             var cb = new CheckBox
             {
-                Content = tes.Text,
-                IsChecked = tes.IsChecked,
+                Content = item.Text,
+                IsChecked = item.IsChecked,
                 Foreground = new SolidColorBrush(Colors.White),
                 Margin = new Thickness(0, 0, 0, 6)
             };
-            var captured = tes;
+            var captured = item;
             cb.Checked   += (_, _) => { captured.IsChecked = true;  TodoService.Save(); };
             cb.Unchecked += (_, _) => { captured.IsChecked = false; TodoService.Save(); };
             DetailItemsPanel.Children.Add(cb);
@@ -125,12 +125,12 @@ public partial class TodoTab : UserControl
             SaveBtn.Content = Loc.I.T.Light.Todo.SaveList;
             TitleBox.Text = list.Title;
             DescBox.Text = list.Description;
-            foreach (var tes in list.Items)
+            foreach (var item in list.Items)
             {
                 var box = new TextBox
                 {
-                    Text = tes.Text,
-                    Tag = tes.IsChecked,
+                    Text = item.Text,
+                    Tag = item.IsChecked,
                     Margin = new Thickness(0, 0, 0, 6),
                     Style = (Style)FindResource(typeof(TextBox))
                 };
