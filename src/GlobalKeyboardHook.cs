@@ -47,8 +47,8 @@ public class GlobalKeyboardHook : IDisposable
         {
             Key key = KeyInterop.KeyFromVirtualKey(Marshal.ReadInt32(lParam));
 
-            if (wParam == (IntPtr)WM_KEYDOWN) KeyDown?.Invoke(key);
-            else if (wParam == (IntPtr)WM_KEYUP) KeyUp?.Invoke(key);
+            if (wParam == WM_KEYDOWN) KeyDown?.Invoke(key);
+            else if (wParam == WM_KEYUP) KeyUp?.Invoke(key);
         }
         // Le hook est purement observateur : la frappe est toujours transmise.
         return CallNextHookEx(_hookHandle, nCode, wParam, lParam);

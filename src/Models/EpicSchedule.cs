@@ -60,12 +60,12 @@ public sealed class EpicSchedule
         return new EpicState
         {
             Kind               = EpicKind.Dragon,
-            NextSpawnGameTime  = live         ? (double?)null : next,
+            NextSpawnGameTime  = live         ? null : next,
             TimerText          = rem > 0      ? Fmt(rem)      : "Live",
             IsLive             = live,
             IconPath           = icon,
             ColorHex           = color,
-            LiveSinceGameTime  = live ? next  : (double?)null
+            LiveSinceGameTime  = live ? next  : null
         };
     }
 
@@ -78,10 +78,10 @@ public sealed class EpicSchedule
         return new EpicState
         {
             Kind              = EpicKind.Baron,
-            NextSpawnGameTime = live  ? (double?)null : next,
+            NextSpawnGameTime = live  ? null : next,
             TimerText         = rem > 0 ? Fmt(rem)    : "Live",
             IsLive            = live,
-            LiveSinceGameTime = live  ? next           : (double?)null
+            LiveSinceGameTime = live  ? next           : null
         };
     }
 
@@ -96,12 +96,12 @@ public sealed class EpicSchedule
         {
             Kind              = EpicKind.Herald,
             Despawned         = despawned,
-            NextSpawnGameTime = despawned || live ? (double?)null : next,
+            NextSpawnGameTime = despawned || live ? null : next,
             TimerText         = despawned ? ""
                                 : rem > 0  ? Fmt(rem)
                                 : "Live",
             IsLive            = live,
-            LiveSinceGameTime = !despawned && live ? next : (double?)null
+            LiveSinceGameTime = !despawned && live ? next : null
         };
     }
 
@@ -129,7 +129,7 @@ public sealed class EpicSchedule
         {
             double rem = 480.0 - gt;
             live      = rem <= 0;
-            next      = live ? (double?)null : 480.0;
+            next      = live ? null : 480.0;
             timerText = rem > 0 ? Fmt(rem) : "Live";
         }
 
@@ -140,7 +140,7 @@ public sealed class EpicSchedule
             NextSpawnGameTime = next,
             TimerText         = timerText,
             IsLive            = live,
-            LiveSinceGameTime = live ? 480.0 : (double?)null
+            LiveSinceGameTime = live ? 480.0 : null
         };
     }
 }

@@ -278,7 +278,7 @@ public static class SpellBarDetector
 
         return left is { } l && right is { } r && top is { } t && bottom is { } _bottom
             ? ((l + r) / 2d + 1d, (t + _bottom) / 2d + 1d, (r - l), score)
-            : (x0 + size_ / 2d, y0f + size_ / 2d, (double)size_, score);
+            : (x0 + size_ / 2d, y0f + size_ / 2d, size_, score);
     }
 
     /// <summary>Cumulated ridge maps of the grey image, one along columns and one along rows, so that the

@@ -320,7 +320,7 @@ namespace Logiciel_Assistant_LOL.Services
                 if (largestWidth == 0)
                     return null;
 
-                return new Point((double)hpBarRect.X, (double)hpBarRect.Y + bottomY);
+                return new Point(hpBarRect.X, hpBarRect.Y + bottomY);
             }
             catch (Exception)
             {

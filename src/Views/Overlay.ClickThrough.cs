@@ -125,8 +125,8 @@ namespace Logiciel_Assistant_LOL.Views
             if (through == _clickThroughApplied) return;
             var currentStyle = GetWindowLongPtr(hwnd, GWL_EXSTYLE).ToInt64();
             var desiredStyle = through
-                ? (currentStyle | (long)WS_EX_TRANSPARENT)
-                : (currentStyle & ~(long)WS_EX_TRANSPARENT);
+                ? (currentStyle | WS_EX_TRANSPARENT)
+                : (currentStyle & ~WS_EX_TRANSPARENT);
             SetWindowLongPtr(hwnd, GWL_EXSTYLE, new nint(desiredStyle));
             _clickThroughApplied = through;
         }

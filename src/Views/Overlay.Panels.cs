@@ -153,12 +153,12 @@ namespace Logiciel_Assistant_LOL.Views
             }
             if (cfg.ShowCSPerMin)
             {
-                double myCsM = gameMinutes > 0 ? (double)myCs / gameMinutes : 0;
+                double myCsM = gameMinutes > 0 ? myCs / gameMinutes : 0;
                 string csmTxt = string.Format(I18n.Loc.I.Culture, "{0:F1}", myCsM);
                 Color? csmColor = null;
                 if (cfg.CompareWithEnemy)
                 {
-                    double enCsM = gameMinutes > 0 ? (double)enemyCs / gameMinutes : 0;
+                    double enCsM = gameMinutes > 0 ? enemyCs / gameMinutes : 0;
                     csmTxt += string.Format(I18n.Loc.I.Culture, " | {0:F1}", enCsM);
                     csmColor = StatColor(myCsM - enCsM, 0.3);
                 }

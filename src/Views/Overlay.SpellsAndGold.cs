@@ -136,7 +136,7 @@ namespace Logiciel_Assistant_LOL.Views
         private static SpellBar? DetectSpellBar(GameArea zone, double? globalScale, bool proven)
         {
             using var screen = SpellDetectionService.CaptureScreen();
-            var clip = new OpenCvSharp.Rect((int)zone.Left, (int)zone.Top, (int)zone.Width, (int)zone.Height)
+            var clip = new OpenCvSharp.Rect(zone.Left, zone.Top, zone.Width, zone.Height)
                 .Intersect(new OpenCvSharp.Rect(0, 0, screen.Cols, screen.Rows));
             if (clip.Width < zone.Width / 2 || clip.Height < zone.Height / 2)
                 return null; // zone hors écran, pas de mesure

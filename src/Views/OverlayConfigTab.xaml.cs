@@ -364,10 +364,10 @@ public partial class OverlayConfigTab : UserControl
     // --- Scoreboard mask / In-game shop ---
 
     private static readonly System.Windows.Input.Key[] ShopKeyChoices =
-        [.. Services.ShopHotkey.Choices.Cast<int>().Select(k => (System.Windows.Input.Key)k)];
+        [.. Services.ShopHotkey.Choices];
 
     private static readonly System.Windows.Input.Key[] GoldKeyChoices =
-        [.. Services.GoldDiffHotkey.Choices.Cast<int>().Select(k => (System.Windows.Input.Key)k)];
+        [.. Services.GoldDiffHotkey.Choices];
 
     // Narrow handler, not part of RefreshCheckboxesFromConfig's propose/save pattern.
     private void OnMaskSettingChanged(object sender, RoutedEventArgs e)
