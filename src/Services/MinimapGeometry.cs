@@ -40,14 +40,13 @@ namespace Logiciel_Assistant_LOL.Services
         /// <summary>Copie décalée de (dx, dy). <c>FrameSize</c> est conservé tel quel.</summary>
         public MinimapGeometry Offset(double dx, double dy)
         {
-            var copy = this with
+            return this with
             {
                 Left = Left + dx,
                 Top = Top + dy,
                 FrameLeft = FrameLeft + dx,
                 FrameTop = FrameTop + dy,
             };
-            return copy;
         }
 
         /// <summary>True si le point (x, y) appartient au carré de la minimap.</summary>

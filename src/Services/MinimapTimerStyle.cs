@@ -31,8 +31,7 @@ public static class MinimapTimerStyle
                              MinimapTimerColors colors, MinimapTimerKind kind)
     {
         if (IsImminent(secondsLeft)) return Imminent;
-        var bySide = colors.SideColor(kind, ownerTeam);
-        return bySide ?? Fill(ownerTeam, localTeam, secondsLeft);
+        return colors.SideColor(kind, ownerTeam) ?? Fill(ownerTeam, localTeam, secondsLeft);
     }
 
     // L'état imminent gagne partout, identique au chemin sans palette.

@@ -348,8 +348,7 @@ namespace Logiciel_Assistant_LOL.Services
 
         internal static async Task<LcuPageRead?> FindOurPageAsync()
         {
-            var pages = await Lcu.GetPagesAsync();
-            return pages?.FirstOrDefault(IsOurPage);
+            return (await Lcu.GetPagesAsync())?.FirstOrDefault(IsOurPage);
         }
 
         /// <summary>Notre page : reconnue par son NOM exact parmi celles qui ne sont pas recommandees.</summary>

@@ -224,11 +224,10 @@ public static class SpellBarDetector
 
         var barScore = Math.Min(bestScore, pp.Score);
         var qSlot = Slot(xs[0], ph.Y, s);
-        var pitch2 = (xs[3] - xs[0]) / 3d;
 
-        var side = PassiveSidePitch * pitch2;
+        var side = PassiveSidePitch * measuredPitch;
         return new SpellBar(
-            new SpellSlot(qSlot.CenterX - PassiveFromQ * pitch2, qSlot.CenterY - PassiveAboveQ * pitch2, side),
+            new SpellSlot(qSlot.CenterX - PassiveFromQ * measuredPitch, qSlot.CenterY - PassiveAboveQ * measuredPitch, side),
             Slot(xs[0], ph.Y, s),
             Slot(xs[1], ph.Y, s),
             Slot(xs[2], ph.Y, s),

@@ -274,8 +274,7 @@ namespace Logiciel_Assistant_LOL.Services
                 string version = await LiveGameService.GetVersion();
                 string url = $"https://ddragon.leagueoflegends.com/cdn/{version}/img/champion/{championKey}.png";
                 using var http = new HttpClient();
-                var data = await http.GetByteArrayAsync(url);
-                var mat = Mat.FromImageData(data, ImreadModes.Color);
+                var mat = Mat.FromImageData(await http.GetByteArrayAsync(url), ImreadModes.Color);
                 Cv2.Resize(mat, mat, new OpenCvSharp.Size(60, 60));
                 return mat;
             }

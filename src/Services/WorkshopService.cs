@@ -252,8 +252,7 @@ public static class WorkshopService
 
             if (!response.IsSuccessStatusCode)
             {
-                var err = await response.Content.ReadAsStringAsync();
-                return (false, err);
+                return (false, await response.Content.ReadAsStringAsync());
             }
 
             return (true, "");

@@ -232,8 +232,7 @@ namespace Logiciel_Assistant_LOL.Views
             LoginPanel.Visibility = Visibility.Collapsed;
             UserNameText.Text = string.IsNullOrWhiteSpace(user.DisplayName) ? user.Email ?? Loc.I.T.Nav.Account.DefaultUsername : user.DisplayName;
             TierText.Text = Loc.I.T.Nav.Tiers.Label(_tier);
-            var balance = ForgeService.Instance?.Balance;
-            BalanceText.Text = balance is int b ? "🐉 " + b.ToString("N0", Loc.I.Culture) : "";
+            BalanceText.Text = ForgeService.Instance?.Balance is int b ? "🐉 " + b.ToString("N0", Loc.I.Culture) : "";
         }
 
         private void SignInBtn_Click(object sender, RoutedEventArgs e)

@@ -73,8 +73,7 @@ public partial class ChampionSelectAdvisor : Window, ILocalizable
             if (session == null || !session.IsActive) { _lastSession = null; _lastSignature = ""; ShowWaiting(); return; }
             _lastSession = session;
 
-            string sig = SignatureOf(session);
-            if (sig == _lastSignature) return;
+            if (SignatureOf(session) == _lastSignature) return;
             RefreshDisplay(session);
         });
     }

@@ -273,8 +273,7 @@ public partial class ChampionsTab : UserControl
 
         card.MouseLeftButtonUp += (_, _) =>
         {
-            var owner = Window.GetWindow(this);
-            new ChampionDetailWindow(champ.Id, owner).Show();
+            new ChampionDetailWindow(champ.Id, Window.GetWindow(this)).Show();
         };
 
         return card;

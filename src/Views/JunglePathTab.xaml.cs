@@ -425,11 +425,9 @@ namespace Logiciel_Assistant_LOL.Views
             }
 
             // Label
-            var camp = el.Label;
-            var labelText = CampLabel(camp);
             var label = new TextBlock
             {
-                Text = labelText,
+                Text = CampLabel(el.Label),
                 Foreground = Brushes.White,
                 FontSize = 9,
                 Background = new SolidColorBrush(Color.FromArgb(140, 0, 0, 0))

@@ -280,11 +280,9 @@ public partial class JungleWorkshopListView : UserControl
         };
         if (!isSaved)
         {
-            // captured path in closure
-            var capturedPath = path;
             saveBtn.Click += (s, e) =>
             {
-                JungleWorkshopService.SaveLocally(capturedPath);
+                JungleWorkshopService.SaveLocally(path);
                 RefreshPaths();
             };
         }

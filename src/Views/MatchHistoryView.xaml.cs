@@ -110,8 +110,7 @@ public partial class MatchHistoryView : UserControl, ILocalizable
                 Padding = new Thickness(10, 4, 10, 4),
                 Margin = new Thickness(0, 0, 6, 0),
             };
-            var captured = f;
-            btn.Click += async (_, _) => await OnFilterClicked(captured);
+            btn.Click += async (_, _) => await OnFilterClicked(f);
             _filterBtns[f] = btn;
             FilterBar.Children.Add(btn);
         }

@@ -113,7 +113,7 @@ public static class MatchScoreboard
         panel.Children.Add(ComparisonRow(t.RowDamageTaken, blue.Sum(p => p.TotalDamageTaken), red.Sum(p => p.TotalDamageTaken), K));
         panel.Children.Add(ComparisonRow(t.RowVision, blue.Sum(p => p.VisionScore), red.Sum(p => p.VisionScore), Int));
 
-        var glassStrip = new Border
+        return new Border
         {
             Background = new SolidColorBrush(Color.FromRgb(28, 28, 48)),
             BorderBrush = new SolidColorBrush(Color.FromArgb(40, 255, 255, 255)),
@@ -123,7 +123,6 @@ public static class MatchScoreboard
             Margin = new Thickness(0, 0, 0, 14),
             Child = panel
         };
-        return glassStrip;
     }
 
     private static UIElement ComparisonRow(string label, double blueVal, double redVal, Func<double, string> fmt)

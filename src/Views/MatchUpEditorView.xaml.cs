@@ -724,8 +724,7 @@ namespace Logiciel_Assistant_LOL.Views
             // Mise a jour des tailles apres render
             grid.Loaded += (s, e) =>
             {
-                double containerWidth = allyBarContainer.ActualWidth;
-                allyBarBg.Width = containerWidth * allyRatio;
+                allyBarBg.Width = allyBarContainer.ActualWidth * allyRatio;
                 enemyBarBg.Width = allyBarContainer.ActualWidth * enemyRatio; // les deux colonnes ont la meme largeur
             };
 

@@ -70,9 +70,8 @@ namespace Logiciel_Assistant_LOL.Views
 
         private bool ShouldClickThrough(double x, double y)
         {
-            var p = new System.Windows.Point(x, y);
             return OverlayHitArbiter.ShouldClickThrough(
-                p,
+                new System.Windows.Point(x, y),
                 CurrentMinimapGeometry().FrameZone,
                 ElementRectInWindow(MinimapCalibOutline),
                 InteractiveRects(),

@@ -307,8 +307,7 @@ namespace Logiciel_Assistant_LOL.Views
 
                 foreach (var enemy in enemies)
                 {
-                    var row = BuildEnemyRow(enemy);
-                    EnemySpellsContainer.Children.Add(row);
+                    EnemySpellsContainer.Children.Add(BuildEnemyRow(enemy));
                 }
             }
             catch (Exception ex)

@@ -195,8 +195,7 @@ public partial class Overlay
             };
             foreach (var pt in stroke.Points)
             {
-                var m = ProjectOnMinimap(pt.X, pt.Y, size);
-                polyline.Points.Add(m);
+                polyline.Points.Add(ProjectOnMinimap(pt.X, pt.Y, size));
             }
             PathMinimapDrawing.Children.Add(polyline);
         }

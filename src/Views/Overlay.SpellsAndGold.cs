@@ -231,10 +231,9 @@ namespace Logiciel_Assistant_LOL.Views
         /// <summary>Hauteur d'encre des chiffres par point de police (mesurée sur la police réelle).</summary>
         private double DigitRatio()
         {
-            var r = _digitRatio ?? (_digitRatio =
+            return _digitRatio ?? (_digitRatio =
                 SpellText("0123456789", GoldDiffTopBelowTimeline).BuildGeometry(new Point(0, 0))
                     .Bounds.Height / GoldDiffTopBelowTimeline).Value;
-            return r;
         }
 
         private const double MargeCadreVitre = 7.0; // DIP maquette 1440
@@ -336,8 +335,7 @@ namespace Logiciel_Assistant_LOL.Views
             EnemySpellsContainer.Children.Clear();
             foreach (var enemy in _enemies)
             {
-                var row = BuildEnemyRow(enemy);
-                EnemySpellsContainer.Children.Add(row);
+                EnemySpellsContainer.Children.Add(BuildEnemyRow(enemy));
             }
         }
 
@@ -373,8 +371,7 @@ namespace Logiciel_Assistant_LOL.Views
                     "UTILITY" => H.RoleSupport,
                     _ => lane.Position
                 };
-                string laneLabel = roleLabel;
-                GoldDiffLane.Text = laneLabel + "     " + FormatGold(diff);
+                GoldDiffLane.Text = roleLabel + "     " + FormatGold(diff);
                 GoldDiffLane.Foreground = GoldColor(diff);
                 GoldDiffLane.Visibility = Visibility.Visible;
             }

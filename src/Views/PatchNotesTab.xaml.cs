@@ -183,8 +183,7 @@ namespace Logiciel_Assistant_LOL.Views
                 };
                 try
                 {
-                    var bmp = new BitmapImage(new Uri(patch.ImageUrl));
-                    bannerImg.Source = bmp;
+                    bannerImg.Source = new BitmapImage(new Uri(patch.ImageUrl));
                 }
                 catch { }
                 bannerBorder.Child = bannerImg;
@@ -452,8 +451,7 @@ namespace Logiciel_Assistant_LOL.Views
             headerRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
             // Icône
-            var iconAndFallback = MakeIconControl(name, 36);
-            var (iconBorder, iconImg, fallbackBorder) = iconAndFallback;
+            var (iconBorder, iconImg, fallbackBorder) = MakeIconControl(name, 36);
             Grid.SetColumn(iconBorder, 0);
             headerRow.Children.Add(iconBorder);
 
@@ -806,13 +804,11 @@ namespace Logiciel_Assistant_LOL.Views
 
                 // 4 sorts dans l'ordre Q/W/E/R
                 var slots = new[] { "q", "w", "e", "r" };
-                var spells = chData.GetProperty("spells");
-                var spellArr = spells.EnumerateArray().ToArray();
+                var spellArr = chData.GetProperty("spells").EnumerateArray().ToArray();
                 var urlMap = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < Math.Min(4, spellArr.Length); i++)
                 {
-                    var imgEl = spellArr[i].GetProperty("image").GetProperty("full");
-                    string imgFull = imgEl.GetString() ?? "";
+                    string imgFull = spellArr[i].GetProperty("image").GetProperty("full").GetString() ?? "";
                     urlMap[slots[i]] = $"https://ddragon.leagueoflegends.com/cdn/{version}/img/spell/{imgFull}";
                 }
 

@@ -646,7 +646,7 @@ namespace Logiciel_Assistant_LOL.Views
             Grid.SetColumn(itemsPanel, 6);
             grid.Children.Add(itemsPanel);
 
-            var row = new Border
+            return new Border
             {
                 Background = isLocal
                     ? new SolidColorBrush(Color.FromArgb(30, 124, 131, 253))
@@ -660,8 +660,6 @@ namespace Logiciel_Assistant_LOL.Views
                 Margin = new Thickness(0, 1, 0, 1),
                 Child = grid
             };
-
-            return row;
         }
 
         private Border BuildTimeline(List<Services.RiotService.PostGameEvent> events)

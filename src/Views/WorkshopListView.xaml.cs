@@ -385,10 +385,9 @@ namespace Logiciel_Assistant_LOL.Views
 
             if (!isSaved)
             {
-                var capturedBuild = build;
                 saveBtn.Click += (s, e) =>
                 {
-                    WorkshopService.SaveLocally(capturedBuild);
+                    WorkshopService.SaveLocally(build);
                     RefreshBuilds();
                 };
             }

@@ -55,7 +55,7 @@ public partial class JungleWorkshopTab : System.Windows.Controls.UserControl
 
     private void ShowLoading()
     {
-        var tb = new System.Windows.Controls.TextBlock
+        MainContent.Content = new System.Windows.Controls.TextBlock
         {
             Text                = Loc.I.T.Strategy.Workshop.Shared.Loading,
             Foreground          = System.Windows.Media.Brushes.Gray,
@@ -64,7 +64,5 @@ public partial class JungleWorkshopTab : System.Windows.Controls.UserControl
             VerticalAlignment   = System.Windows.VerticalAlignment.Center,
             Margin              = new System.Windows.Thickness(0, 40, 0, 0)
         };
-
-        MainContent.Content = tb;
     }
 }
