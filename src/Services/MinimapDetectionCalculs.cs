@@ -40,7 +40,7 @@ public readonly record struct SquareRejections(
                 : "AUCUN contour ancré retenu";
         string cote = CotePlusProche > 0 && HauteurEcran > 0
             ? $", plus haut contour ancré rejeté sur la SEULE taille = {CotePlusProche} px " +
-              $"(bornes plausibles [{(int)(0.05 * HauteurEcran)}-{(int)(0.5 * HauteurEcran)}] px)"
+              $"(bornes plausibles [{(int)(MinimapGeometryService.MinPlausibleSizeRatio * HauteurEcran)}-{(int)(0.5 * HauteurEcran)}] px)"
             : "";
         return $"{retenu} ; {Examines} contours examinés — non ancrés au coin={NonAncre}, " +
                $"moins larges que hauts={PasCarre}, trop petits={TropPetit}, trop grands={TropGrand}{cote}";

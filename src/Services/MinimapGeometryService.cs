@@ -425,7 +425,7 @@ public static partial class MinimapGeometryService
             if (CompareConfirmed(loi, calibration.Side, dpiScale) != SizeLawVerdict.Desaccord)
                 return new ContextGeometry(key, Anchored(calibration.Side, screenWidth, screenHeight, hud.FlipMiniMap, true), null, null);
             disagreement = $"mesure confirmée de {key} ({calibration.Side} DIP) en DÉSACCORD avec la loi de taille " +
-                           $"({loi!.Value.FrameZone.Size.ToString("0.#", CultureInfo.InvariantCulture)} DIP, tolérance 3 px) : la loi l'emporte";
+                           $"({loi!.Value.FrameZone.Size.ToString("0.#", CultureInfo.InvariantCulture)} DIP, tolérance {MinimapSizeLaw.TolerancePx} px) : la loi l'emporte";
         }
         return new ContextGeometry(key, loi, disagreement, null);
     }

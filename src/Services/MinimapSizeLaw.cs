@@ -45,7 +45,7 @@ public static class MinimapSizeLaw
     {
         if (areaWidthPx <= 0 || areaHeightPx <= 0)
             return false;
-        if (minimapScale < -Eps || minimapScale > 3 + Eps)
+        if (minimapScale < -Eps || minimapScale > MinimapGeometryService.MaxMinimapScale + Eps)
             return false;
         var scales = ContextScales(points, areaWidthPx, areaHeightPx);
         return CoversFullRange(scales) || scales.Any(s => Math.Abs(s - minimapScale) < Eps);
@@ -59,7 +59,7 @@ public static class MinimapSizeLaw
                  .ToList();
 
     private static bool CoversFullRange(IReadOnlyList<double> crans)
-        => crans.Count >= FullRangeMinPoints && crans[0] < Eps && crans[crans.Count - 1] > 3 - Eps;
+        => crans.Count >= FullRangeMinPoints && crans[0] < Eps && crans[crans.Count - 1] > MinimapGeometryService.MaxMinimapScale - Eps;
 
     public static bool AgreesWithFormula(int areaHeightPx, double minimapScale, double detectedSide)
         => areaHeightPx > 0 && Math.Abs(detectedSide - Formula(areaHeightPx, minimapScale)) <= TolerancePx;
@@ -84,7 +84,7 @@ public static class MinimapSizeLaw
             {
                 var scales = ContextScales(Points, g.Key.AreaWidthPx, g.Key.AreaHeightPx);
                 var range = CoversFullRange(scales)
-                    ? "ms 0-" + Fmt(3)
+                    ? "ms 0-" + Fmt(MinimapGeometryService.MaxMinimapScale)
                     : "ms " + string.Join("/", scales.Select(Fmt)) + " seulement";
                 return $"{g.Key.AreaWidthPx}x{g.Key.AreaHeightPx} : {range}";
             });

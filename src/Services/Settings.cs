@@ -162,8 +162,8 @@ public class Settings
     {
         double inhibOrder = MinimapTimerStyle.ClampScale(s.InhibTimerScaleOrder ?? s.MinimapTimerScale);
         double inhibChaos = MinimapTimerStyle.ClampScale(s.InhibTimerScaleChaos ?? s.MinimapTimerScale);
-        double nexusOrder = MinimapTimerStyle.ClampNexusTurretScale(s.NexusTurretTimerScaleOrder ?? 1.0);
-        double nexusChaos = MinimapTimerStyle.ClampNexusTurretScale(s.NexusTurretTimerScaleChaos ?? 1.0);
+        double nexusOrder = MinimapTimerStyle.ClampNexusTurretScale(s.NexusTurretTimerScaleOrder ?? MinimapTimerStyle.ScaleDefault);
+        double nexusChaos = MinimapTimerStyle.ClampNexusTurretScale(s.NexusTurretTimerScaleChaos ?? MinimapTimerStyle.ScaleDefault);
         return new MinimapTimerScales(inhibOrder, inhibChaos, nexusOrder, nexusChaos);
     }
 
@@ -198,8 +198,8 @@ public class Settings
 
     internal static void ApplyMinimapTimerScaleDefaults(Settings s)
     {
-        s.InhibTimerScaleOrder = s.InhibTimerScaleChaos = 1.0;
-        s.NexusTurretTimerScaleOrder = s.NexusTurretTimerScaleChaos = 1.0;
+        s.InhibTimerScaleOrder = s.InhibTimerScaleChaos = MinimapTimerStyle.ScaleDefault;
+        s.NexusTurretTimerScaleOrder = s.NexusTurretTimerScaleChaos = MinimapTimerStyle.ScaleDefault;
     }
 
     internal static bool MergeStructurePositions(Settings target, string key,

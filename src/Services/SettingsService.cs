@@ -198,7 +198,7 @@ public static class SettingsService
     /// <summary>Taille des pastilles de dégâts des sorts — défaut 1.</summary>
     public static double SpellDamageScale
     {
-        get => SpellDamageLayout.ClampScale(_settings.SpellDamageScale ?? 1.0);
+        get => SpellDamageLayout.ClampScale(_settings.SpellDamageScale ?? SpellDamageLayout.ScaleDefault);
         set { _settings.SpellDamageScale = SpellDamageLayout.ClampScale(value); Save(); }
     }
 

@@ -407,7 +407,7 @@ public partial class Overlay : Window, ILocalizable
             return;
         }
         (double Left, double Top) p = MinimapGeometryService.AnchorPanelAbove(
-            m, w, h, 8, ActualWidth, ActualHeight);
+            m, w, h, PathListGap, ActualWidth, ActualHeight);
         Canvas.SetLeft(PathListPanel, p.Left);
         Canvas.SetTop(PathListPanel, p.Top);
     }

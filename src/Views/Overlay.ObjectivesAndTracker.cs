@@ -280,7 +280,7 @@ namespace Logiciel_Assistant_LOL.Views
                 if (decision == EnemyTrackerGate.Decision.Retenter)
                 {
                     App.LogError(
-                        $"Overlay.LoadEnemyTracker[tentative {_trackerGate.Tentatives}/{5}]",
+                        $"Overlay.LoadEnemyTracker[tentative {_trackerGate.Tentatives}/{EnemyTrackerGate.MaxTentatives}]",
                         new InvalidOperationException(
                             $"playerlist lue trop tôt — entité(s) non résolue(s) : " +
                             $"{string.Join(" ; ", entitesNonResolues)}. Pas de " +

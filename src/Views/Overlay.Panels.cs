@@ -334,8 +334,8 @@ namespace Logiciel_Assistant_LOL.Views
                 double centerX = screenW / 2;
                 Canvas.SetLeft(ChaosPanel, centerX + ChaosLeftOffsetBeside);
                 Canvas.SetLeft(OrderPanel, centerX + OrderLeftOffsetBeside);
-                Canvas.SetTop(ChaosPanel, 10);
-                Canvas.SetTop(OrderPanel, 10);
+                Canvas.SetTop(ChaosPanel, RecapTopBesideTimeline);
+                Canvas.SetTop(OrderPanel, RecapTopBesideTimeline);
             }
             else
             {
@@ -346,8 +346,8 @@ namespace Logiciel_Assistant_LOL.Views
                 double centerX = screenW / 2;
                 Canvas.SetLeft(OrderPanel, centerX + OrderLeftOffsetDefault);
                 Canvas.SetLeft(ChaosPanel, centerX + ChaosLeftOffsetDefault);
-                Canvas.SetTop(OrderPanel, 10);
-                Canvas.SetTop(ChaosPanel, 10);
+                Canvas.SetTop(OrderPanel, OrderChaosTopDefault);
+                Canvas.SetTop(ChaosPanel, OrderChaosTopDefault);
             }
         }
 
@@ -451,7 +451,7 @@ namespace Logiciel_Assistant_LOL.Views
             }
             if (!st.NextSpawnGameTime.HasValue) return;
             double secAway = st.NextSpawnGameTime.Value - now;
-            double stripX = arrowX + secAway * 0.5;
+            double stripX = arrowX + secAway * TimelinePxPerSecond;
             if (stripX < 0 || stripX > w) return;
 
             var marker = BuildMarkerChip(iconPath, st.TimerText, color);

@@ -24,7 +24,7 @@ public partial class Overlay
     {
         var birthTime = st.LiveSinceGameTime ?? now;
         // Scroll exactly like the background beats: half a pixel per second
-        double barStart = arrowX + (birthTime - now) * 0.5;
+        double barStart = arrowX + (birthTime - now) * TimelinePxPerSecond;
         if (barStart < 0) barStart = 0;
 
         var barWidth = Math.Max(1.0, arrowX - barStart);

@@ -110,7 +110,7 @@ namespace Logiciel_Assistant_LOL.Views
 
             // La détection tourne tant qu'elle n'a pas confirmé la barre (jusqu'à 3 essais),
             // après 10 s de partie, et tant que les valeurs ne sont pas masquées (_maskApplied).
-            if (_spellBarConfirmed || _spellBarAttempts >= 3 || _spellBarDetecting ||
+            if (_spellBarConfirmed || _spellBarAttempts >= SpellBarMaxAttempts || _spellBarDetecting ||
                 DateTime.Now < _spellBarNextAttempt || gameTime < 10.0 ||
                 !DisplayConfig.ShowSpellDamage || _maskApplied)
                 return;
@@ -154,7 +154,7 @@ namespace Logiciel_Assistant_LOL.Views
             if (mesure is null)
             {
                 _spellBarNextAttempt = DateTime.Now + SpellBarRetryDelay;
-                if (_spellBarAttempts >= 3)
+                if (_spellBarAttempts >= SpellBarMaxAttempts)
                     GameWindowService.Diagnostic(SpellBarLogSource,
                         _spellBarProven
                             ? $"contexte {key} : barre non détectée en 3 essais — la loi reste appliquée"
@@ -441,7 +441,7 @@ namespace Logiciel_Assistant_LOL.Views
 
         private SolidColorBrush GoldColor(int diff)
             => diff < 0
-                ? new SolidColorBrush(Color.FromRgb(220, 80, 80))    // en retard
-                : new SolidColorBrush(Color.FromRgb(100, 220, 100)); // en avance
+                ? new SolidColorBrush(StatRedColor)    // en retard
+                : new SolidColorBrush(StatGreenColor); // en avance
     }
 }

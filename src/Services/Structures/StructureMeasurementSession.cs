@@ -66,7 +66,7 @@ public sealed class StructureMeasurementSession
     /// depuis la précédente.
     /// </summary>
     public bool ShouldCapture(double gameTime)
-        => !IsComplete && !CaptureInFlight && _geometrie.HasValue && _captures.Count < 5
+        => !IsComplete && !CaptureInFlight && _geometrie.HasValue && _captures.Count < StructurePositions.CaptureCount
            && gameTime >= WindowStartSeconds
            && (_derniere is not { } dernier || gameTime - dernier >= IntervalSeconds);
 
