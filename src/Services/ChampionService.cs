@@ -42,12 +42,7 @@ public static class ChampionService
 
             if (localVersion == currentVersion + "_" + _cacheSchemaVersion && File.Exists(_cacheFilePath))
             {
-                var cachedJson = await File.ReadAllTextAsync(_cacheFilePath);
-                var cachedList = JsonSerializer.Deserialize<List<ChampionData>>(cachedJson);
-                if (cachedList != null && cachedList.Count > 0)
-                {
-                    _champions = cachedList;
-                }
+                await LoadCachedListAsync();
                 return;
             }
 
@@ -60,13 +55,19 @@ public static class ChampionService
             // Offline or download failed: fall back to the last cached list
             try
             {
-                if (_champions.Count == 0 && File.Exists(_cacheFilePath))
-                {
-                    var cachedList = JsonSerializer.Deserialize<List<ChampionData>>(await File.ReadAllTextAsync(_cacheFilePath));
-                    if (cachedList != null && cachedList.Count > 0) _champions = cachedList;
-                }
+                if (_champions.Count == 0 && File.Exists(_cacheFilePath)) await LoadCachedListAsync();
             }
             catch { }
+        }
+    }
+
+    private static async Task LoadCachedListAsync()
+    {
+        var cachedJson = await File.ReadAllTextAsync(_cacheFilePath);
+        var cachedList = JsonSerializer.Deserialize<List<ChampionData>>(cachedJson);
+        if (cachedList != null && cachedList.Count > 0)
+        {
+            _champions = cachedList;
         }
     }
 

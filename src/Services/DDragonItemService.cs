@@ -73,23 +73,24 @@ public static class DDragonItemService
             }
             else
             {
-                string cachedJson = await File.ReadAllTextAsync(_cacheFilePath);
-                List<BuildItem>? cached = JsonSerializer.Deserialize<List<BuildItem>>(cachedJson);
-                if (cached is not null && cached.Count > 0) _cachedItems = cached;
+                await LoadCachedItemsAsync();
             }
         }
         catch (Exception)
         {
             try
             {
-                if (File.Exists(_cacheFilePath))
-                {
-                    List<BuildItem>? cached = JsonSerializer.Deserialize<List<BuildItem>>(await File.ReadAllTextAsync(_cacheFilePath));
-                    if (cached is not null && cached.Count > 0) _cachedItems = cached;
-                }
+                if (File.Exists(_cacheFilePath)) await LoadCachedItemsAsync();
             }
             catch { }
         }
+    }
+
+    private static async Task LoadCachedItemsAsync()
+    {
+        string cachedJson = await File.ReadAllTextAsync(_cacheFilePath);
+        List<BuildItem>? cached = JsonSerializer.Deserialize<List<BuildItem>>(cachedJson);
+        if (cached is not null && cached.Count > 0) _cachedItems = cached;
     }
 
     public static async Task RefreshItemsAsync(string? version = null)
